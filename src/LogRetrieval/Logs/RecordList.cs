@@ -1,0 +1,69 @@
+namespace RALDARA.FtpLogRetrieval.Logs
+{
+    using RALDARA.FtpLogRetrieval.Logs.RecordObjs;
+    using System.Collections;    
+    using System.Windows.Forms;
+
+    public class RecordList : CollectionBase
+    {
+        protected TempFileObj file;
+
+        public RecordList()
+        {
+            this.file = new TempFileObj();
+        }
+
+        public int Add(base_RecordObj value)
+        {
+            TempObj item = new TempObj(this.file);
+            item.format = TempObj.TEMPOBJ_FORMAT.SERIALIZED;
+            item.obj_size = value.GetSize();
+            int num = item.Store(value);
+            if (num > 0)
+            {
+                num = base.List.Add(item);
+            }
+            return num;
+        }
+
+        public void Remove(base_RecordObj value)
+        {
+            base.List.Remove(value);
+        }
+
+        public void Insert(int index, base_RecordObj value)
+        {
+            TempObj item = new TempObj(this.file);
+            item.format = TempObj.TEMPOBJ_FORMAT.SERIALIZED;
+            item.obj_size = value.GetSize();
+            int num = item.Store(value);
+            if (num > 0)
+            {
+                base.List.Insert(index, item);
+            }
+        }
+
+        ~RecordList()
+        {
+            if (this.file != null)
+            {
+                this.file.clean();
+            }
+            this.file = null;
+        }
+
+        // Properties
+        public base_RecordObj this[int index]
+        {
+            get
+            {
+                TempObj obj2 = (TempObj)base.List[index];
+                return (base_RecordObj)obj2.Recover();
+            }
+            set
+            {
+                ((TempObj)base.List[index]).Store(value);
+            }
+        }
+    }
+}

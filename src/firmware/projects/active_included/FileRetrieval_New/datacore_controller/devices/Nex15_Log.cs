@@ -1,0 +1,16 @@
+using RALDARA.Utilities;
+using RALDARA.Utilities.IO;
+
+using RALDARA.LogRetrieval.Logs.RecordObjs;
+using RALDARA.LogRetrieval.Logs.EventObjs;
+
+using RALDARA.Utilities.Debug;
+
+namespace RALDARA.LogRetrieval.Logs
+{
+    public class LogValidBitFlags : BitFlagMap
+    {
+        public LogValidBitFlags()
+            : base(8) { bit_order = BITFLAGMAP_ORDER.LITTLE_ENDIAN; }
+    }
+}
