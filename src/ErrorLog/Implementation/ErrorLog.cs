@@ -202,7 +202,7 @@ public class ErrorLog {
         };
 
         ////////////////////////////////////////////////////////////////////////////
-        public enum MESSAGE_OUTPUT { NONE = 0, OUTPUT_STREAM = 10, LISTENER = 20, INTERFACE = 30, MSGBOX = 40 };
+        public enum MESSAGE_OUTPUT { NONE = 0, OUTPUT_STREAM = 10, LISTENER = 20, INTERFACE = 30, MSGBOX = 40, DEFAULT = OUTPUT_STREAM };
     #endregion
 } // class ErrorLog
 

@@ -16,12 +16,16 @@ namespace RALDARA.Utilities {
             CHAN_USER               = 0x0000000000000010UL,
             CHAN_DATA               = 0x0000000000000020UL,
             CHAN_INTERFACE          = 0x0000000000000040UL,
+            CHAN_RETRY              = 0x0000000000000080UL,
+            MRT_MESSAGE             = 0x0000000000000100UL,
+            MRT_ALL_FILES           = 0x0000000000000200UL,
 
             PLVL_DEBUG              = 0UL,
             PLVL_NOTE               = 0x0000000010000000UL,
             PLVL_WARNING            = 0x0000000020000000UL,
             PLVL_ERROR              = 0x0000000040000000UL,
             PLVL_CRITICAL           = 0x0000000080000000UL,
+            ANY_VERBOSE_ERROR_MESSAGE = CHAN_BROADCAST | PLVL_ERROR,
 
             MASK_PLVL               = 0x00000000F0000000UL,
             STAT_BLOCK_BROADCAST    = 0x0000000100000000UL,

@@ -375,7 +375,7 @@ namespace RALDARA.Utilities.IO
 
 		public int execute(string command)
 		{
-			byte[] buf = RALDARA.util.toArr(command);
+			byte[] buf = RALDARA.Utilities.util.toArr(command);
 			UInt32 result;
 			IntPtr hres;
 
@@ -498,7 +498,7 @@ namespace RALDARA.Utilities.IO
 
 		public int poke(string item_name, string command)
 		{
-			byte[] buf = RALDARA.util.toArr(command);
+			byte[] buf = RALDARA.Utilities.util.toArr(command);
 			UInt32 result;
 			IntPtr item;
 			IntPtr hres;
@@ -618,7 +618,7 @@ namespace RALDARA.Utilities.IO
 					break;
 				default:
 					res = 0;
-					ErrorLog.report(ERROR_CODES.INVALID_PARAMETER, 1, "Invalid DDE Event Type: 0x" + RALDARA.util.toHex((int)uType));
+					ErrorLog.report(ERROR_CODES.INVALID_PARAMETER, 1, "Invalid DDE Event Type: 0x" + RALDARA.Utilities.util.toHex((int)uType));
 					break;
 			}
 
@@ -644,7 +644,7 @@ namespace RALDARA.Utilities.IO
 			if (dwData1 == (uint)DMLERR.LOW_MEMORY)
 				error_str = "Memory Low";
 			else
-				error_str = "Unknown Error [" + RALDARA.util.toHex(dwData1) + "]";
+				error_str = "Unknown Error [" + RALDARA.Utilities.util.toHex(dwData1) + "]";
 
 			buf = "DdeCallback(Error): " + error_str + ".";
 
@@ -706,7 +706,7 @@ namespace RALDARA.Utilities.IO
 			server = _HSZ_to_string(hsz1);
 			topic = _HSZ_to_string(hsz2);
 
-			transaction_id = RALDARA.util.toHex(dwData1);
+			transaction_id = RALDARA.Utilities.util.toHex(dwData1);
 
 			buf = "DdeCallback(AdvReq): " + fmt + ", " + server + ", " + topic + ", " + transaction_id + ", " + extra_str + ", " + data_str + ".";
 			MsgLog.report(buf);
@@ -773,7 +773,7 @@ namespace RALDARA.Utilities.IO
 
 			server = _HSZ_to_string(hsz1);
 			data_str = _HDATA_to_string(hdata);
-			transaction_id = RALDARA.util.toHex(dwData1);
+			transaction_id = RALDARA.Utilities.util.toHex(dwData1);
 
 			buf = "DdeCallback(Execute): " + fmt + ", " + server + ", " + topic + ", " + transaction_id + ", " + extra_str + ", " + data_str + ".";
 			MsgLog.report(buf);
@@ -850,8 +850,8 @@ namespace RALDARA.Utilities.IO
 					break;
 			}
 
-			transaction_id = RALDARA.util.toHex(dwData1);
-			extra_str = RALDARA.util.toHex(dwData2);
+			transaction_id = RALDARA.Utilities.util.toHex(dwData1);
+			extra_str = RALDARA.Utilities.util.toHex(dwData2);
 
 			buf = "DdeCallback(XAct_Complete): " + fmt + ", " + server + ", " + topic + ", " + transaction_id + ", " + extra_str + ", " + data_str + ".";
 			MsgLog.report(buf);
@@ -945,7 +945,7 @@ namespace RALDARA.Utilities.IO
 			String data_str = "";
 			String extra_str = "";
 
-			extra_str = RALDARA.util.toHex(dwData2);
+			extra_str = RALDARA.Utilities.util.toHex(dwData2);
 
 			buf = "DdeCallback(Disconnect): " + fmt + ", " + server + ", " + topic + ", " + transaction_id + ", " + extra_str + ", " + data_str + ".";
 			MsgLog.report(buf);
@@ -989,7 +989,7 @@ namespace RALDARA.Utilities.IO
 			server = _HSZ_to_string(hsz1);
 			topic = _HSZ_to_string(hsz2);
 
-			extra_str = RALDARA.util.toHex(dwData2);
+			extra_str = RALDARA.Utilities.util.toHex(dwData2);
 
 			buf = "DdeCallback(XAct_Complete): " + fmt + ", " + server + ", " + topic + ", " + transaction_id + ", " + extra_str + ", " + data_str + ".";
 			MsgLog.report(buf);
@@ -1037,7 +1037,7 @@ namespace RALDARA.Utilities.IO
 		
 				buf = _HDATA_to_bytes(hdata, size);
 				if (buf != null) {
-					str = RALDARA.util.ToString(buf);
+					str = RALDARA.Utilities.util.ToString(buf);
 				} else {
 					str = "{NOTHING}";
 				}

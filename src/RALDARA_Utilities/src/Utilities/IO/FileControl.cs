@@ -3,6 +3,7 @@ namespace RALDARA.Utilities.IO
     public enum FI_OPEN_MODE
     {
         UNKNOWN = 0,
+        NONE = 0,
         READ_ONLY = 10,
         WRITE_ONLY = 20,
         EDIT = 21,
