@@ -85,7 +85,7 @@ namespace RALDARA.LogRetrieval
             if (lstatus <= 0) 
             {
                 Log.append("<color=FFFF0000>Failed: " + lstatus + ".");
-                return ErrorLog.report(ERROR_CODES.CANT_OPEN, 2, "Unable to open NBL file [" + lstatus + "] '" + fi.filename + "'.");
+                return ErrorLog.report(ERROR_CODES.UNABLE_TO_OPEN_FILE, 2, "Unable to open NBL file [" + lstatus + "] '" + fi.filename + "'.");
             }
             _output = fi;
             lstatus = _export_NBL_HEADER();

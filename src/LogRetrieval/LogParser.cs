@@ -7,15 +7,6 @@ using System.Diagnostics;
 namespace RALDARA.LogRetrieval
 {
   /// <summary>
-  /// Global objects shared by the log retrieval program.
-  /// </summary>
-  public class GLOBALS
-  {
-    static public Utilities.CommandLineCls cmd_line = new Utilities.CommandLineCls();
-    static public LogRetrieval device;
-    static public frmGraphicalRetrieval frm_graphical_retrieval;
-  };
-  /// <summary>
   /// Entry point of the log retrieval program.
   /// </summary>
   public class LogParser

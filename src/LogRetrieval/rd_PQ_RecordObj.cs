@@ -35,7 +35,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 		public override int init(LogHeader header)
 		{
 			_header = header;
-			return (int)DATA_CODES.SAFE_INIT;
+			return 1;
 		}
 		#endregion
 

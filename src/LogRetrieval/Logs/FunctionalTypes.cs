@@ -1,7 +1,6 @@
 using RALDARA.Utilities;
 using RALDARA.Utilities.IO;
 using RALDARA.LogRetrieval;
-using RALDARA.LogRetrieval.Settings.DeviceSettings;
 
 namespace RALDARA.LogRetrieval.Logs
 {

@@ -1,6 +1,6 @@
-namespace RALDARA.FtpLogRetrieval.Logs
+namespace RALDARA.LogRetrieval.Logs
 {
-    using RALDARA.FtpLogRetrieval.Logs.RecordObjs;
+    using RALDARA.LogRetrieval.Logs.RecordObjs;
     using System.Collections;    
     using System.Windows.Forms;
 

@@ -1,4 +1,4 @@
-namespace RALDARA.FtpLogRetrieval.Logs
+namespace RALDARA.LogRetrieval.Logs
 {
     using System.IO;    
     using System.Runtime.Serialization;

@@ -684,7 +684,7 @@ namespace RALDARA.LogRetrieval
 
 						log.print("Querying Partial Retrieval Record " + 
 							old_index + " [<color=FF006600>" + old_time.ToShortDateString() + " " + old_time.ToShortTimeString()+"<color=FF000000>]...");
-						RecordObjs.base_RecordObj obj;
+						Logs.RecordObjs.base_RecordObj obj;
 						err = GLOBALS.device.logs[logtype].retrieve_record_e(out obj, 
 							(int)old_index - 1);
 						if(err <= 0)
@@ -892,17 +892,17 @@ namespace RALDARA.LogRetrieval
 			// Determine Log type
 			LOG_TYPES log_type = nex15_util.logtype_from_string(logtype);
 			int err = 0;
-			RecordObjs.EXPORT_FORMAT export_formatting;
+			Logs.RecordObjs.EXPORT_FORMAT export_formatting;
 			switch(formatting)
 			{
 				case "NBL":
-					export_formatting = RecordObjs.EXPORT_FORMAT.NBL_LOG; break;
+					export_formatting = Logs.RecordObjs.EXPORT_FORMAT.NBL_LOG; break;
 				case "CSV":
 					export_formatting = 
 					RALDARA.LogRetrieval.Logs.RecordObjs.EXPORT_FORMAT.TEXT_FILE_CSV;
 					break;
 				default:
-					export_formatting = RecordObjs.EXPORT_FORMAT.NBL_LOG; break;
+					export_formatting = Logs.RecordObjs.EXPORT_FORMAT.NBL_LOG; break;
 
 			}
 

@@ -1,9 +1,7 @@
 using System;
 using System.Xml.Serialization;
-using RALDARA.Devices;
 using RALDARA.LogRetrieval.Logs;
 using RALDARA.LogRetrieval.Utilities;
-using RALDARA.DeviceFileFormats;
 using RALDARA.Utilities;
 using RALDARA.Utilities.IO;
 
@@ -67,7 +65,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
             byte[] details = new byte[24];
 
             if (arr.read(out record_arr, (int)rec_desc.record_size) <= 0)
-                return ErrorLog.report(ERROR_CODES.UNABLE_TO_READ_FILE, ErrorLog.OPTIONS.ALERT, "Read limit record failed.");
+                return ErrorLog.report(ERROR_CODES.UNABLE_TO_READ_FILE, 1, "Read limit record failed.");
 
             Array.Copy(record_arr, 0, ri, 0, 8);
             Array.Copy(record_arr, 8, ts, 0, 8);

@@ -881,7 +881,7 @@ namespace RALDARA.Utilities
 				filename = path + str_1;
 			else
 				filename = path + @"\" + str_1;
-			return filename;
+			return filename.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 		}
 
 		/// <summary>

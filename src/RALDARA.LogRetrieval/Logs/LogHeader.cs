@@ -89,15 +89,15 @@ namespace RALDARA.LogRetrieval.Logs
             int read = file.read(out readbuff, LOGHEADER_BYTE_SIZE);
             if (read == LOGHEADER_BYTE_SIZE)
             {
-                record_size = Utilities.util.ToUInt32(readbuff, 0, true);
-                oldest_time = Utilities.util.toDate(readbuff, 4);
-                oldest_external_index = Utilities.util.ToUInt32(readbuff, 16, true);
-                oldest_internal_index = Utilities.util.ToUInt32(readbuff, 20, true);
-                newest_time = Utilities.util.toDate(readbuff, 24);
-                newest_external_index = Utilities.util.ToUInt32(readbuff, 36, true);
-                newest_internal_index = Utilities.util.ToUInt32(readbuff, 40, true);
-                record_count = Utilities.util.ToUInt32(readbuff, 44, true);
-                memory_allocated = Utilities.util.ToUInt32(readbuff, 48, true);
+                record_size = RALDARA.Utilities.util.ToUInt32(readbuff, 0, true);
+                oldest_time = RALDARA.Utilities.util.toDate(readbuff, 4);
+                oldest_external_index = RALDARA.Utilities.util.ToUInt32(readbuff, 16, true);
+                oldest_internal_index = RALDARA.Utilities.util.ToUInt32(readbuff, 20, true);
+                newest_time = RALDARA.Utilities.util.toDate(readbuff, 24);
+                newest_external_index = RALDARA.Utilities.util.ToUInt32(readbuff, 36, true);
+                newest_internal_index = RALDARA.Utilities.util.ToUInt32(readbuff, 40, true);
+                record_count = RALDARA.Utilities.util.ToUInt32(readbuff, 44, true);
+                memory_allocated = RALDARA.Utilities.util.ToUInt32(readbuff, 48, true);
                 valid_bitmap = new LogValidBitFlags();
                 valid_bitmap._set(readbuff, 52); //might be unset
                 return (int)record_count;
@@ -159,7 +159,7 @@ namespace RALDARA.LogRetrieval.Logs
             //on meter. If it rolls-over (uint16) then read it off with the other
             //word (uint16), otherwise we can get away with this extra word
             //all zeros.
-            arr.write(Utilities.util.toArr(memory_allocated), 4);
+            arr.write(RALDARA.Utilities.util.toArr(memory_allocated), 4);
             //stored in header as ushort. Will assume record sizes never go over
             //uint16 in size
             UInt16 sz;
@@ -167,11 +167,11 @@ namespace RALDARA.LogRetrieval.Logs
                 sz = (UInt16)(record_size / 0x00010000);
             else
                 sz = (UInt16)record_size;
-            arr.write(Utilities.util.toArr(sz), 2);
+            arr.write(RALDARA.Utilities.util.toArr(sz), 2);
 
-            arr.write(Utilities.util.toArr(newest_external_index), 4);
-            arr.write(Utilities.util.toArr(oldest_time), 8);
-            arr.write(Utilities.util.toArr(newest_time), 8);
+            arr.write(RALDARA.Utilities.util.toArr(newest_external_index), 4);
+            arr.write(RALDARA.Utilities.util.toArr(oldest_time), 8);
+            arr.write(RALDARA.Utilities.util.toArr(newest_time), 8);
             arr.write(valid_bitmap.toArr(), 8);
 
             //These bytes are internal pointers we don't have access to, so we must
@@ -182,11 +182,11 @@ namespace RALDARA.LogRetrieval.Logs
             //retrieved. 
             arr.write(new byte[2], 2);
 
-            arr.write(Utilities.util.toArr(record_count), 4);
+            arr.write(RALDARA.Utilities.util.toArr(record_count), 4);
 
 
             arr.write(new byte[6], 6);
-            arr.write(Utilities.util.toArr((UInt16)0), 2);
+            arr.write(RALDARA.Utilities.util.toArr((UInt16)0), 2);
             return 0;
         }
         protected int _export_CSV_RECORD(FileInterface _out)
@@ -198,7 +198,7 @@ namespace RALDARA.LogRetrieval.Logs
                 _out.mode = FI_OPEN_MODE.APPEND;
                 er = _out.open();
                 if (er <= 0)
-                    return Utilities.ErrorLog.report(Utilities.ERROR_CODES.UNABLE_TO_OPEN_FILE);
+                    return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.UNABLE_TO_OPEN_FILE);
             }
 
             //timestamp
@@ -207,11 +207,11 @@ namespace RALDARA.LogRetrieval.Logs
             er |= _out.write(record_size + ", ");
             er |= _out.write(oldest_time.ToString("yyyy/MM/dd hh:mm:ss.fff") + ", ");
             er |= _out.write(oldest_external_index + ", ");
-            er |= _out.write("'" + Utilities.util.toHex(oldest_internal_index) + ", ");
+            er |= _out.write("'" + RALDARA.Utilities.util.toHex(oldest_internal_index) + ", ");
 
             er |= _out.write(newest_time.ToString("yyyy/MM/dd hh:mm:ss.fff") + ", ");
             er |= _out.write(newest_external_index + ", ");
-            er |= _out.write("'" + Utilities.util.toHex(newest_internal_index) + ", ");
+            er |= _out.write("'" + RALDARA.Utilities.util.toHex(newest_internal_index) + ", ");
 
             er |= _out.write(record_count + ", ");
             er |= _out.write(memory_allocated + ", ");
@@ -219,7 +219,7 @@ namespace RALDARA.LogRetrieval.Logs
 
             er |= _out.write("\r\n");
 
-            return Utilities.ErrorLog.report(Utilities.ERROR_CODES.SUCCESS);
+            return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.SUCCESS);
         }
         protected int _export_CSV_HEADER(FileInterface _out)
         {
@@ -229,7 +229,7 @@ namespace RALDARA.LogRetrieval.Logs
                 _out.mode = FI_OPEN_MODE.WRITE_ONLY;
                 er = _out.open();
                 if (er <= 0)
-                    return Utilities.ErrorLog.report(Utilities.ERROR_CODES.UNABLE_TO_OPEN_FILE);
+                    return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.UNABLE_TO_OPEN_FILE);
             }
             er = _out.write( 
                 "timestamp, "

@@ -118,7 +118,7 @@ namespace RALDARA.LogRetrieval.Utilities
             _update_currents("Connecting");
             Log.print("Connecting to '<color=FF006600>" + str + "<color=FF000000>'... ");
             if (GLOBALS.device == null)
-                GLOBALS.device = new RALDARA.LogRetrieval.Logs.Nex15_FileList();
+                GLOBALS.device = new Nex15_FileList();
             //
             int rtn = GLOBALS.device.open(str, username, password);
             //

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using RALDARA.Utilities;
 using RALDARA.Utilities.IO;
-using RALDARA.LogRetrieval.Settings.DeviceSettings;
-using NblDocument;
 
 namespace RALDARA.LogRetrieval.Logs.RecordObjs
 {
@@ -226,7 +224,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 					int result = _out.open();
 					if (result <= 0) return -1;
 				}
-				NBL_PQ_Record temp = new NBL_PQ_Record(this);
+				NblDocument.NBL_PQ_Record temp = new NblDocument.NBL_PQ_Record(this);
 				byte[] array = new byte[128];
 				MemoryStream ms = new MemoryStream(array);
 				BinaryWriter bw = new BinaryWriter(ms);

@@ -2,8 +2,6 @@ using System;
 using RALDARA.Utilities;
 using RALDARA.Utilities.IO;
 using RALDARA.LogRetrieval;
-using RALDARA.LogRetrieval.Settings.DeviceSettings;
-using NblDocument;
 
 namespace RALDARA.LogRetrieval.Logs.RecordObjs
 {

@@ -49,15 +49,15 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 			set { 
 				switch (value)
 				{
-					case RALDARA.LogRetrieval.Logs.RecordObjs.LOG_TYPES.INTERVAL_1:
-					case RALDARA.LogRetrieval.Logs.RecordObjs.LOG_TYPES.INTERVAL_2:
-					case RALDARA.LogRetrieval.Logs.RecordObjs.LOG_TYPES.INTERVAL_3:
-					case RALDARA.LogRetrieval.Logs.RecordObjs.LOG_TYPES.INTERVAL_4:
-					case RALDARA.LogRetrieval.Logs.RecordObjs.LOG_TYPES.INTERVAL_5:
-					case RALDARA.LogRetrieval.Logs.RecordObjs.LOG_TYPES.INTERVAL_6:
-					case RALDARA.LogRetrieval.Logs.RecordObjs.LOG_TYPES.INTERVAL_7:
-					case RALDARA.LogRetrieval.Logs.RecordObjs.LOG_TYPES.INTERVAL_8:
-					case RALDARA.LogRetrieval.Logs.RecordObjs.LOG_TYPES.EVENT_TRIGGERED:
+					case LOG_TYPES.INTERVAL_1:
+					case LOG_TYPES.INTERVAL_2:
+					case LOG_TYPES.INTERVAL_3:
+					case LOG_TYPES.INTERVAL_4:
+					case LOG_TYPES.INTERVAL_5:
+					case LOG_TYPES.INTERVAL_6:
+					case LOG_TYPES.INTERVAL_7:
+					case LOG_TYPES.INTERVAL_8:
+					case LOG_TYPES.EVENT_TRIGGERED:
 						this._log_type = value;
 						break;
 					default: break;

@@ -379,7 +379,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
       {
         if (file.mode != FI_OPEN_MODE.READ_ONLY || file.state != FI_STATE.OPEN)
         {
-          return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.FILE_INVALID_STATE, RALDARA.Utilities.ERROR_ACT.CORRECT , "Invalid import state: " + file.mode.ToString() + ":" + file.state.ToString() + ".");
+          return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.INVALID_PROCESSING_STATE, 1, "Invalid import state: " + file.mode.ToString() + ":" + file.state.ToString() + ".");
         }
 
         byte[] b;
@@ -389,7 +389,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 
         if ( rcode != record_size)
         {
-          return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.FILE_FORMAT, RALDARA.Utilities.ERROR_ACT.FILE_LTE, "Transient file invalid size: " + rcode + " != " + record_size + ".");
+          return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.INVALID_STRUCTURE, 2, "Transient file invalid size: " + rcode + " != " + record_size + ".");
         }
 
         rcode = fs.import(b);
@@ -446,10 +446,10 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
                 RALDARA.Utilities.MsgLog.report("Transient Record Version (" + record_version + ") does not support Transient Details Block ", RALDARA.Utilities.MsgLog.InfoType.PLVL_NOTE) ;
           }
           else
-            return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.FILE_FORMAT, RALDARA.Utilities.ERROR_ACT.ABORT, "Computed Sample section size does not fit in capture: " + record_len + " > " + num_samples + " + " + offset_waveform_samples + ".");
+            return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.INVALID_STRUCTURE, 5, "Computed Sample section size does not fit in capture: " + record_len + " > " + num_samples + " + " + offset_waveform_samples + ".");
         }
         else
-          return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.DATA_INVALID, RALDARA.Utilities.ERROR_ACT.IGNORE, "Invalid Sample section size: " + offset_waveform_samples + " > 0 && " + size_waveform_samples + " > 0.");
+          return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.INVALID_VALUE, 6, "Invalid Sample section size: " + offset_waveform_samples + " > 0 && " + size_waveform_samples + " > 0.");
 
         return RALDARA.Utilities.ErrorLog.report(RALDARA.Utilities.ERROR_CODES.SUCCESS);
       }

@@ -34,7 +34,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 		
 		public override int init(ProgrammableSettings ps)
 		{
-			this._items = ps.get_item_log(this._log_type).query_ItemDescriptors();
+			this._items = (FTypeItem[])ps.get_item_log(this._log_type).query_ItemDescriptors();
             //************************************************
             // Size FIELDS
 			size_record_header = sizeof(long);	// record_num + timestamp
@@ -79,7 +79,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
         	Array.Copy(record_arr,  8,  bys_timestamp, 0, 8);
         	Array.Copy(record_arr, 16,  bys_details, 0, 8);
      
-            _record_num = bys_record_num.ToUInt32(0);
+            _record_num = util.ToUInt32(bys_record_num, 0, true);
             _timestamp = util.toDate(bys_timestamp);
             this.continuous = (bys_timestamp[7] >> 7 & 0x1) == 1 ? true : false;
             this.int_input_states = new BitFlagMap(1);
@@ -104,7 +104,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 			int idx = 0;
 			for (int i = 0; i < this.items.Length; i++)
 			{
-				this.items[i].Parse(tmp_arr, idx);
+				this.items[i].Parse(tmp_arr, idx, true);
 				idx += (int)this.items[i].size;
 			}
 			
@@ -116,7 +116,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
         protected int export_NBL_LOG_RECORD(FileInterface arr)
         {
             int res;
-            res = arr.write(this._timestamp.toArr(), sizeof(long));
+            res = arr.write(util.toArr(this._timestamp), sizeof(long));
             if (res <= 0)
                 return -10;
 
@@ -129,7 +129,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
             uint tot_size = 16; // meta_data + reserver + reserver2
             for (int i = 0; i < this.items.Length; i++)
             {
-                res = arr.write(this.items[i].ToArr(), (int)this.items[i].size);
+                res = arr.write(this.items[i].ToArr(true), (int)this.items[i].size);
                 tot_size += this.items[i].size;
             }
             int new_size = (int)util.round_to_power(tot_size, 2);
@@ -143,7 +143,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
         protected int export_NBL_LOG_RECORD_DET(FileInterface arr)
         {
         	int res;
-            res = arr.write(this._timestamp.toArr(), sizeof(long));
+            res = arr.write(util.toArr(this._timestamp), sizeof(long));
             if(res <= 0)
                 return -10;
 
@@ -161,14 +161,14 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
         protected int export_NBL_LOG_RECORD_SS(FileInterface arr)
         {
             int res;
-            res = arr.write(this._timestamp.toArr(), sizeof(long));
+            res = arr.write(util.toArr(this._timestamp), sizeof(long));
             if (res <= 0)
                 return -10;
 
             uint tot_size = 8; // sizeof(long)
             for (int i = 0; i < this.items.Length; i++)
             {
-                res = arr.write(this.items[i].ToArr(), (int)this.items[i].size);
+                res = arr.write(this.items[i].ToArr(true), (int)this.items[i].size);
                 tot_size += this.items[i].size;
                 if (res <= 0)
                     return -11;
@@ -228,7 +228,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
             if (this.record_arr == null || this.record_arr.Length < 24)
                 return ErrorLog.report(ERROR_CODES.INVALID_SIZE);
 
-			result  = _out.write("'" + this.record_num.toHex() + ", ");
+			result  = _out.write("'" + util.toHex(this.record_num) + ", ");
 			result |= _out.write(util.ToString(this.timestamp) + ", ");
 			result |= _out.write("'" + this.int_input_states.ToString() + ", ");
             result |= _out.write("'");

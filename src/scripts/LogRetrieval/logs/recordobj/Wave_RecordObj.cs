@@ -1090,7 +1090,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 			curr_pos = (uint)fs.header.dsp_transfer_info.num_channels * fs.header.num_sample_blocks_per_channel * ( 16 + wave_samples) + 16;
 			if ( curr_pos <= 0  || wave_samples <= 0 )  {
-				return ErrorLog.report( RALDARA.Utilities.ERROR_CODES.INVALID_DATA, 6, "Invalid Sample section size: " + curr_pos + " > 0 && " + wave_samples + " > 0." );
+				return ErrorLog.report( RALDARA.Utilities.ERROR_CODES.INVALID_VALUE, 6, "Invalid Sample section size: " + curr_pos + " > 0 && " + wave_samples + " > 0." );
 			}
 			if ( filesize <= (ulong)fs.header.samples_offset + curr_pos ){
 				return ErrorLog.report( RALDARA.Utilities.ERROR_CODES.INVALID_VALUE, 5, "Computed Sample section size does not fit in capture: " + filesize + " > " +  fs.header.samples_offset + " + " + curr_pos + "." );

@@ -4,9 +4,7 @@ using RALDARA.Utilities.IO.Wrapper;
 
 using RALDARA.Utilities;
 using RALDARA.Utilities.Diagnostic;
-using RALDARA.Utilities.Debug;
 using RALDARA.LogRetrieval.Utilities;
-using RALDARA.LogRetrieval.Logs.InternalFormats;
 
 namespace RALDARA.Utilities.IO
 {

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using RALDARA.Utilities;
 using RALDARA.Utilities.IO;
-using RALDARA.Utilities.Debug;
 using RALDARA.LogRetrieval.Logs;
 using RALDARA.LogRetrieval.Utilities;
 using RALDARA.Utilities.IO.Wrapper;
 
 using RALDARA.LogRetrieval.Logs.RecordObjs;
-using RALDARA.LogRetrieval.Logs.InternalFormats;
 
 namespace RALDARA.LogRetrieval
 {

@@ -2,9 +2,7 @@ using RALDARA.Utilities;
 using RALDARA.Utilities.IO;
 
 using RALDARA.LogRetrieval.Logs.RecordObjs;
-using RALDARA.LogRetrieval.Logs.EventObjs;
 
-using RALDARA.Utilities.Debug;
 
 namespace RALDARA.LogRetrieval.Logs
 {

@@ -1,11 +1,11 @@
-namespace RALDARA.FtpLogRetrieval
+namespace RALDARA.LogRetrieval
 {
     using System;
     using RALDARA.Utilities;
     using RALDARA.Utilities.IO;
-    using RALDARA.FtpLogRetrieval.Logs;
-    using RALDARA.FtpLogRetrieval.Logs.RecordObjs;
-    using RALDARA.FtpLogRetrieval.Utilities;
+    using RALDARA.LogRetrieval.Logs;
+    using RALDARA.LogRetrieval.Logs.RecordObjs;
+    using RALDARA.LogRetrieval.Utilities;
 
     public class CsvDocument
     {
@@ -60,7 +60,7 @@ namespace RALDARA.FtpLogRetrieval
 
         public int open(base_RecordObj obj)
         {
-            Device device = GLOBALS.device;
+            Nex15_FileList device = GLOBALS.device;
             ProgrammableSettings ps = GLOBALS.device.ps;
             MeterId_File id = GLOBALS.device.meterid;
             int r = -1;

@@ -1,8 +1,8 @@
-namespace RALDARA.FtpLogRetrieval
+namespace RALDARA.LogRetrieval
 {
-    using RALDARA.FtpLogRetrieval.Utilities;
-    using RALDARA.FtpLogRetrieval.Logs;
-    using RALDARA.FtpLogRetrieval.Logs.RecordObjs;
+    using RALDARA.LogRetrieval.Utilities;
+    using RALDARA.LogRetrieval.Logs;
+    using RALDARA.LogRetrieval.Logs.RecordObjs;
 
     public class ExportManager
     {
@@ -74,6 +74,22 @@ namespace RALDARA.FtpLogRetrieval
                 }
             }
             logtype = log_type;
+        }
+
+        public NblDocument nbl
+        {
+            get { return _nbl; }
+        }
+
+        /// <summary>
+        /// Closes the current NBL document and opens the next one of the log.
+        /// </summary>
+        /// <returns>the file name of the new document</returns>
+        public string reopen_NBL(int file_count)
+        {
+            _nbl.close();
+            _nbl.open();
+            return _nbl.filename;
         }
 
         public int open()
