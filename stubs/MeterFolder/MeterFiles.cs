@@ -23,6 +23,17 @@ namespace RALDARA.Stubs.MeterFolder
 		private const int TRANSIENT_SIZE = 256 + TRANSIENT_CHANNELS * 6 * 528 + 6 * 64;
 		private const string RUN_PAUSE_PATH = "I";
 
+		// Places of the logs in meter_values.log_names (INTERVAL_n is n).
+		private const int SYSTEM_EVENT = 0;
+		private const int EVENT_TRIGGERED = 9;
+		private const int LIMIT = 10;
+		private const int DIGITAL_INPUT = 11;
+		private const int DIGITAL_OUTPUT = 12;
+		private const int FLICKER = 13;
+		private const int WAVEFORM = 14;
+		private const int PQ = 15;
+		private const int TRANSIENT = 16;
+
 		// Logs in the order of the PS file counts (PS 27444): each log has one 1 MB file, so its
 		// first data file number is its place in this list.
 		private static readonly string[] short_names =
@@ -40,31 +51,32 @@ namespace RALDARA.Stubs.MeterFolder
 		private static readonly int[] en50160_fields = { 1, 4, 3, 2, 10, 2, 15, 2, 18, 4, 6, 2, 3, 2, 72, 2, 3, 2, 4, 2, 12, 2, 6, 1 };
 
 		private static meter_values _v;
+		private static List<KeyValuePair<string, byte[]>> _files = new List<KeyValuePair<string, byte[]>>();
 		private static int[] _items = new int[17];	// items per log (INT1..8, ET, LIMIT), 4 bytes each
 
 		public static int write(meter_values v, string root)
 		{
 			_v = v;
-			for (int log = 1; log <= 9; log++)
+			for (int log = 1; log <= EVENT_TRIGGERED; log++)
 			{
 				_items[log] = Math.Max(1, count_values(log, 0));
 			}
-			_items[1] = Math.Max(_items[1], count_values(11, 1));
-			_items[10] = Math.Max(1, Math.Max(count_values(10, 2), count_values(12, 1)));
-			if (_items[10] > 31)
+			_items[1] = Math.Max(_items[1], count_values(DIGITAL_INPUT, 1));
+			_items[LIMIT] = Math.Max(1, Math.Max(count_values(LIMIT, 2), count_values(DIGITAL_OUTPUT, 1)));
+			if (_items[LIMIT] > 31)
 			{
 				throw new FormatException("LIMIT_LOG and DIGITAL_OUTPUT have at most 31 items");
 			}
 
-			put_file(root, "C/SYSTEM/NX1500.nps", programmable_settings());
-			put_file(root, "I/METERID.BIN", meter_id());
-			put_file(root, "C/BOOTINFO.BIN", boot_info());
-			put_file(root, "modbusmap/4x/0x0008/0x40", run_info());
-			put_file(root, "modbusmap/4x/0xF690/0x63", new byte[194]);
-			put_file(root, "modbusmap/4x/0x2325/0xB1", en50160());
+			put_file("C/SYSTEM/NX1500.nps", programmable_settings());
+			put_file("I/METERID.BIN", meter_id());
+			put_file("C/BOOTINFO.BIN", boot_info());
+			put_file("modbusmap/4x/0x0008/0x40", run_info());
+			put_file("modbusmap/4x/0xF690/0x63", new byte[194]);
+			put_file("modbusmap/4x/0x2325/0xB1", en50160());
 
 			int count = 0;
-			for (int log = 0; log < 17; log++)
+			for (int log = SYSTEM_EVENT; log <= TRANSIENT; log++)
 			{
 				List<record_values> records = v.records(meter_values.log_names[log]);
 				int size = record_size(log);
@@ -77,14 +89,21 @@ namespace RALDARA.Stubs.MeterFolder
 				{
 					Array.Copy(record(log, i, records[i], size), 0, data, i * size, size);
 				}
-				put_file(root, "I/" + header_names[log] + ".bin", log_header(size, records));
-				put_file(root, RUN_PAUSE_PATH + "/PAUSED/" + short_names[log] + ".DMY", new byte[0]);
-				put_file(root, RUN_PAUSE_PATH + "/RUNNING/" + short_names[log] + ".DMY", new byte[0]);
+				put_file("I/" + header_names[log] + ".bin", log_header(size, records));
+				put_file(RUN_PAUSE_PATH + "/PAUSED/" + short_names[log] + ".DMY", new byte[0]);
+				put_file(RUN_PAUSE_PATH + "/RUNNING/" + short_names[log] + ".DMY", new byte[0]);
 				if (records.Count > 0)
 				{
-					put_file(root, "C/LOGS/" + log.ToString("00000000") + ".bin", data);
+					put_file("C/LOGS/" + log.ToString("00000000") + ".bin", data);
 				}
 				count += records.Count;
+			}
+			// Written once every file is built, so that bad values leave no half-written folder.
+			foreach (KeyValuePair<string, byte[]> file in _files)
+			{
+				string path = Path.Combine(root, file.Key.Replace('/', Path.DirectorySeparatorChar));
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				File.WriteAllBytes(path, file.Value);
 			}
 			return count + Math.Min(1, v.records("EN50160").Count);
 		}
@@ -120,14 +139,14 @@ namespace RALDARA.Stubs.MeterFolder
 		{
 			switch (log)
 			{
-				case 0: return 24;
-				case 10: return 40 + 4 * _items[10];
-				case 11: return 24 + 4 * _items[1];
-				case 12: return 72 + 4 * _items[10];
-				case 13: return 16 + 4 * Math.Max(1, count_values(13, 0));
-				case 14: return WAVE_SIZE;
-				case 15: return 256;
-				case 16: return TRANSIENT_SIZE;
+				case SYSTEM_EVENT: return 24;
+				case LIMIT: return 40 + 4 * _items[LIMIT];
+				case DIGITAL_INPUT: return 24 + 4 * _items[1];
+				case DIGITAL_OUTPUT: return 72 + 4 * _items[LIMIT];
+				case FLICKER: return 16 + 4 * Math.Max(1, count_values(FLICKER, 0));
+				case WAVEFORM: return WAVE_SIZE;
+				case PQ: return 256;
+				case TRANSIENT: return TRANSIENT_SIZE;
 				default: return 8 + interval_size(log);
 			}
 		}
@@ -137,15 +156,15 @@ namespace RALDARA.Stubs.MeterFolder
 			byte[] b = new byte[size];
 			switch (log)
 			{
-				case 14: return wave_record(index, r);
-				case 15: return pq_record(index, r);
-				case 16: return transient_record(index, r);
+				case WAVEFORM: return wave_record(index, r);
+				case PQ: return pq_record(index, r);
+				case TRANSIENT: return transient_record(index, r);
 			}
 			put_u32(b, 0, (uint)index);
 			put_date8(b, 8, r.time);
 			switch (log)
 			{
-				case 0:
+				case SYSTEM_EVENT:
 					if (r.values.Length > 8)
 					{
 						throw new FormatException(r.where + ": SYSTEM_EVENT takes a type and up to 7 byte values");
@@ -155,24 +174,24 @@ namespace RALDARA.Stubs.MeterFolder
 						b[16 + i] = to_byte(r.values[i], r.where);
 					}
 					break;
-				case 10:
+				case LIMIT:
 					put_values(b, 16, r, 0, 1);
 					put_values(b, 24, r, 1, 1);
-					put_values(b, 40, r, 2, _items[10]);
+					put_values(b, 40, r, 2, _items[LIMIT]);
 					break;
-				case 11:
+				case DIGITAL_INPUT:
 					if (r.values.Length > 0)
 					{
 						b[16] = to_byte(r.values[0], r.where);
 					}
 					put_values(b, 24, r, 1, _items[1]);
 					break;
-				case 12:
+				case DIGITAL_OUTPUT:
 					if (r.values.Length > 0)
 					{
 						b[16] = to_byte(r.values[0], r.where);
 					}
-					put_values(b, 72, r, 1, _items[10]);
+					put_values(b, 72, r, 1, _items[LIMIT]);
 					break;
 				default:
 					put_values(b, 16, r, 0, (size - 16) / 4);
@@ -242,8 +261,11 @@ namespace RALDARA.Stubs.MeterFolder
 			put_u32(b, 60, 212);
 			put_u16(b, 64, 1);
 			put_u16(b, 66, 1);
+			// The program dates a capture one 4.1 ms block before its first RMS block; the trigger
+			// cycle is that RMS block's.
+			DateTime rms_time = r.time.AddTicks(41000);
 			put_u32(b, 78, WAVE_TTC);
-			put_date10us(b, 82, r.time);
+			put_date10us(b, 82, rms_time);
 			put_rms(b, 94, r);
 			put_q16(b, 290, 60.0);
 			put_u16(b, 562, 1);
@@ -255,8 +277,7 @@ namespace RALDARA.Stubs.MeterFolder
 			put_u32(b, 1040, WAVE_TTC);
 			put_text(b, 1060, "**WaveRMS*******", 16);
 			put_u32(b, 1076, WAVE_TTC);
-			// The program dates a capture 4.1 ms (one block) before its first RMS block.
-			put_date10us(b, 1080, r.time.AddTicks(41000));
+			put_date10us(b, 1080, rms_time);
 			put_rms(b, 1092, r);
 			put_text(b, 1288, "**GOODWAVEFILE**", 16);
 			return b;
@@ -337,12 +358,14 @@ namespace RALDARA.Stubs.MeterFolder
 		private static byte[] programmable_settings()
 		{
 			byte[] b = new byte[PS_SIZE];
-			for (int i = 0; i < _items[10]; i++)
+			// Items: {u16 line, u8 point} (8 bytes apart for LIMIT, 4 for the others), a zero line
+			// ends the list; descriptors {u8 size, u8 ftype}. Interval u16 seconds, record size at +4.
+			for (int i = 0; i < _items[LIMIT]; i++)
 			{
 				put_u16(b, 56 + 8 * i, (uint)(1 + i));
 				b[20752 + 2 * i] = 4;
 			}
-			for (int log = 1; log <= 9; log++)
+			for (int log = 1; log <= EVENT_TRIGGERED; log++)
 			{
 				int items;
 				int descriptors;
@@ -376,9 +399,10 @@ namespace RALDARA.Stubs.MeterFolder
 			}
 			for (int i = 0; i < 8; i++)
 			{
-				put_u32(b, 1720 + 4 * i, 100);
+				put_u32(b, 1720 + 4 * i, 100);	// CT/PT numerators and denominators, 1.00
 			}
 			put_text(b, 1840, _v.designation, 16);
+			// Flicker pst, plt, full scale, frequency; EN50160 sync, fvf, nominal voltage.
 			b[2598] = 10;
 			b[2599] = 120;
 			put_u16(b, 2600, 120);
@@ -386,6 +410,7 @@ namespace RALDARA.Stubs.MeterFolder
 			b[13380] = 1;
 			b[13381] = 1;
 			put_u32(b, 13392, 120);
+			// 1024 samples a cycle; transient on, phase-neutral, channel ids (0 = Volts AN).
 			put_u16(b, 27384, 6);
 			b[27398] = 0x01;
 			b[27399] = 0x01;
@@ -394,7 +419,8 @@ namespace RALDARA.Stubs.MeterFolder
 			{
 				put_u16(b, 27402 + 2 * i, i < TRANSIENT_CHANNELS ? (uint)i : 0xFFFF);
 			}
-			for (int log = 0; log < 17; log++)
+			// Config mode 0 (1 MB files) at 27440, then one file for each log.
+			for (int log = SYSTEM_EVENT; log <= TRANSIENT; log++)
 			{
 				put_u32(b, 27444 + 4 * log, 1);
 			}
@@ -465,11 +491,9 @@ namespace RALDARA.Stubs.MeterFolder
 			return b;
 		}
 
-		private static void put_file(string root, string name, byte[] data)
+		private static void put_file(string name, byte[] data)
 		{
-			string path = Path.Combine(root, name.Replace('/', Path.DirectorySeparatorChar));
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllBytes(path, data);
+			_files.Add(new KeyValuePair<string, byte[]>(name, data));
 		}
 
 		private static byte to_byte(string text, string where)
