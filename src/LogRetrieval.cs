@@ -53,7 +53,60 @@ namespace RALDARA.LogRetrieval
 
         public int export(FileInterface nbl)
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            if (ps == null)
+                return -1;
+            if (log == null)
+                return -2;
+
+            _output = nbl;
+
+            _export_NBL_HEADER();
+            _export_Programmable_Settings();
+
+            switch (logtype)
+            {
+                case LOG_TYPES.INTERVAL_1:
+                case LOG_TYPES.INTERVAL_2:
+                case LOG_TYPES.INTERVAL_3:
+                case LOG_TYPES.INTERVAL_4:
+                case LOG_TYPES.INTERVAL_5:
+                case LOG_TYPES.INTERVAL_6:
+                case LOG_TYPES.INTERVAL_7:
+                case LOG_TYPES.INTERVAL_8:
+                    _export_INTERVAL();
+                    break;
+                case LOG_TYPES.EVENT_TRIGGERED:
+                    _export_EVENT_TRIGGERED();
+                    break;
+                case LOG_TYPES.LIMIT_LOG:
+                    _export_LIMIT_LOG();
+                    break;
+                case LOG_TYPES.DIGITAL_INPUT:
+                    _export_DIGITAL_INPUT();
+                    break;
+                case LOG_TYPES.DIGITAL_OUTPUT:
+                    _export_DIGITAL_OUTPUT();
+                    break;
+                case LOG_TYPES.FLICKER:
+                    _export_FLICKER();
+                    break;
+                case LOG_TYPES.SYSTEM_EVENT:
+                    _export_SYSTEM_EVENT();
+                    break;
+                case LOG_TYPES.WAVEFORM:
+                    _export_WAVEFORM();
+                    break;
+                case LOG_TYPES.PQ_LOG:
+                    _export_PQ_LOG();
+                    break;
+                case LOG_TYPES.TRANSIENT:
+                    _export_TRANSIENT();
+                    break;
+                case LOG_TYPES.EN50160:
+                    _export_EN50160();
+                    break;
+            }
+            return 1;
         }
 
         public int open()
@@ -160,73 +213,119 @@ namespace RALDARA.LogRetrieval
             return lstatus;
         }
 
+        /// <summary>
+        /// Writes the log block: its header, the retrieved records in the given format, its end.
+        /// </summary>
+        protected int _export_records(EXPORT_FORMAT format)
+        {
+            _export_log_header();
+            for (int i = 0; i < this.log.retrieved_records.Count; ++i)
+            {
+                base_RecordObj rec = this.log.retrieved_records[i];
+                rec.rec_desc = this.log.rec_desc;   // the descriptor is not kept with the record
+                rec.export(this._output, format);
+            }
+            _export_log_end();
+
+            return 1;
+        }
+        /// <summary>
+        /// Writes the status-summary block of a log: the records in NBL_LOG_RECORD_SS format under the tag given.
+        /// </summary>
+        protected int _export_records_SS(string tag)
+        {
+            _export_log_header();
+            long tmp_pos = _output.cur_pos;
+            _output.seek(log_start_pos);
+            _output.write(util.toArr(tag, 1, 16), 16);
+            _output.seek(tmp_pos);
+            for (int i = 0; i < this.log.retrieved_records.Count; ++i)
+            {
+                base_RecordObj rec = this.log.retrieved_records[i];
+                rec.rec_desc = this.log.rec_desc;
+                rec.export(this._output, EXPORT_FORMAT.NBL_LOG_RECORD_SS);
+            }
+            _export_log_end(0x08);
+
+            return 1;
+        }
+
         protected int _export_INTERVAL()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records(EXPORT_FORMAT.NBL_LOG_RECORD);
         }
         protected int _export_EVENT_TRIGGERED()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records(EXPORT_FORMAT.NBL_LOG_RECORD);
         }
         protected int __export_LIMIT_LOG_DET()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records(EXPORT_FORMAT.NBL_LOG_RECORD_DET);
         }
         protected int __export_LIMIT_LOG_SS()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records_SS("SEQ EVT SS BLOCK");
         }
         protected int _export_LIMIT_LOG()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            __export_LIMIT_LOG_DET();
+            __export_LIMIT_LOG_SS();
+
+            return 1;
         }
         protected int __export_DIGITAL_INPUT_DET()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records(EXPORT_FORMAT.NBL_LOG_RECORD_DET);
         }
         protected int __export_DIGITAL_INPUT_SS()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records_SS("DIG IN  SS BLOCK");
         }
         protected int _export_DIGITAL_INPUT()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            __export_DIGITAL_INPUT_DET();
+            __export_DIGITAL_INPUT_SS();
+
+            return 1;
         }
         protected int __export_DIGITAL_OUTPUT_DET()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records(EXPORT_FORMAT.NBL_LOG_RECORD_DET);
         }
         protected int __export_DIGITAL_OUTPUT_SS()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records_SS("DIG OUT SS BLOCK");
         }
         protected int _export_DIGITAL_OUTPUT()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            __export_DIGITAL_OUTPUT_DET();
+            __export_DIGITAL_OUTPUT_SS();
+
+            return 1;
         }
         protected int _export_FLICKER()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records(EXPORT_FORMAT.NBL_LOG_RECORD);
         }
         protected int _export_SYSTEM_EVENT()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records(EXPORT_FORMAT.NBL_LOG_RECORD);
         }
         protected int _export_WAVEFORM()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records(EXPORT_FORMAT.NBL_LOG_RECORD);
         }
         protected int _export_PQ_LOG()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records(EXPORT_FORMAT.NBL_LOG_RECORD);
         }
         protected int _export_TRANSIENT()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records(EXPORT_FORMAT.NBL_LOG_RECORD);
         }
         protected int _export_EN50160()
         {
-            return (int)ErrorLog.report(ERROR_CODES.DEPRECATED);
+            return _export_records(EXPORT_FORMAT.NBL_LOG_RECORD);
         }
         protected int _export_Programmable_Settings()
         {

@@ -8,6 +8,7 @@ using RALDARA.Utilities.IO;
 
 namespace RALDARA.LogRetrieval.Logs.RecordObjs
 {
+    [Serializable]
     public class EN50160_RecordObj : base_RecordObj
     {
         public Nex15_EN50160Record record;
@@ -42,6 +43,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
             record = new Nex15_EN50160Record();
         }
 
+        [Serializable]
         public class Nex15_EN50160Struct
         {
             public DateTime test_Start_Time;
@@ -380,6 +382,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
             }
         }
 
+        [Serializable]
         public class Nex15_EN50160Record
         {
             public Nex15_EN50160Struct record_data;

@@ -4,6 +4,7 @@ using RALDARA.LogRetrieval;
 
 namespace RALDARA.LogRetrieval.Logs
 {
+    [System.Serializable]
     public abstract class FTypeItem : ItemDescriptor
     {
         #region enumerations

@@ -667,7 +667,7 @@ namespace RALDARA.LogRetrieval
 				{
 					DateTime newest = GLOBALS.device.logs[logtype].header.newest_time;
 					DateTime old = old_time;
-					old.AddMilliseconds(-(old.Millisecond%10));
+					old = old.AddMilliseconds(-(old.Millisecond%10));
 					if(newest == old) // no new records since last poll...
 					{
 						log.print("<color=FF000099>  No new records, skipping " + logtype + " log<color=FF000000>.") ;

@@ -50,6 +50,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
     // *******************
     // Limit Record Object
     // *******************
+    [Serializable]
     public class Limit_RecordObj : Int_RecordObj
     {
         // ***************************

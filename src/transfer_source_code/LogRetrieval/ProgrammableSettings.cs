@@ -6,6 +6,7 @@ using RALDARA.Utilities.IO;
 
 namespace RALDARA.LogRetrieval
 {
+	[Serializable]
 	public class ProgrammableSettings
 	{
 		// size of programmable settings stored in file.

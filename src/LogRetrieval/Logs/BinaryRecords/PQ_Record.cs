@@ -5,8 +5,10 @@ using RALDARA.Utilities.IO;
 
 namespace RALDARA.LogRetrieval.Logs.RecordObjs
 {
+	[Serializable]
 	public class PQ_RecordObj : base_RecordObj
 	{
+		[Serializable]
 		public class Nex15_PQStruct
 		{
 			public uint record_number;
@@ -139,6 +141,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 
 		}
 
+		[Serializable]
 		public class Nex15_PQRecord
 		{
 			public Nex15_PQStruct fs;

@@ -54,6 +54,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
         }
     }
 
+    [Serializable]
     public class DO_RecordObj : Int_RecordObj
     {
         #region properties

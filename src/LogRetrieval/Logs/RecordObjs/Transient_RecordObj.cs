@@ -5,6 +5,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
   /// <summary>
   /// This class parses and exports Transient Log Records.  
   /// </summary>
+  [System.Serializable]
   public class Transient_RecordObj : base_RecordObj
   {
     public Nex15_TransientRecord record = null;
@@ -32,6 +33,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
     public override byte[] ToArr()                                                                                 { return record.ToArr(); }
     public Transient_RecordObj()                                                                                   { record = new Nex15_TransientRecord();}
 
+    [System.Serializable]
     public class Nex15_TransientStruct
     {
       const int Micro_Second_TimeStamp_Transient_Rev = 5;
@@ -146,6 +148,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
     /*!
       \arg      transient_record_details_block
       */
+    [System.Serializable]
     public class Transient_Details_Block
     {
       static public string get_channel_name(int chan_id)
@@ -275,6 +278,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
       \Brief    This structure is a complete transient record including the waveform samples and the 
       transient detail blocks. 
       */
+    [System.Serializable]
     public class Nex15_TransientRecord
     {
       public Nex15_TransientStruct                fs;

@@ -6,6 +6,7 @@ using RALDARA.LogRetrieval.Utilities;
 
 namespace RALDARA.LogRetrieval.Logs.RecordObjs
 {
+	[Serializable]
 	public class base_RecordObj
 	{
 		protected byte[] record_arr;
@@ -120,6 +121,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 		}
 	}
 
+	[Serializable]
 	public class Int_RecordObj : base_RecordObj
 	{
 		protected DateTime _timestamp;

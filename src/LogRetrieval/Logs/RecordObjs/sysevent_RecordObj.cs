@@ -9,6 +9,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
     /// <summary>
     /// A sysevent_RecordObj for the sysevent_log
     /// </summary>
+    [Serializable]
     public class sysevent_RecordObj : base_RecordObj
 	{
 	    #region Enum - EVENT_TYPE

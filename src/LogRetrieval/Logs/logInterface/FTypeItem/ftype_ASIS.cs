@@ -9,6 +9,7 @@ namespace RALDARA.LogRetrieval.Logs
     /// Acts as a placeholder for file data that is not to be interpreted. It is often
     /// used for OEM specific adaptations. 
     /// </summary>
+    [Serializable]
     public class ftype_ASIS : FTypeItem
     {
         protected byte[] _data_arr;

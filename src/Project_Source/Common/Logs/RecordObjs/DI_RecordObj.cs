@@ -56,6 +56,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
         
 	}
 
+	[Serializable]
 	public class DI_RecordObj: Int_RecordObj
     {
         public bool continuous;

@@ -7,6 +7,7 @@ using RALDARA.Utilities.IO;
 using RALDARA.LogRetrieval.Utilities;
 
 namespace RALDARA.LogRetrieval.Logs.RecordObjs {
+	[Serializable]
 	public class Wave_RecordObj : base_RecordObj {
 
 		public const float NEX15_WAVECAPFILE_VER = 0.5f;
@@ -72,6 +73,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 		}
 
 
+		[Serializable]
 		public class DSP_FractionInteger {
 			public byte[] val08;
 
@@ -105,6 +107,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 		}
 
 
+		[Serializable]
 		public class DSP_RMS_Block_Val {
 			public DSP_FractionInteger[] one_cycle_rms = new DSP_FractionInteger[18];
 			public UInt16[] one_cycle_mean = new UInt16[18];
@@ -311,6 +314,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 		}
 
+		[Serializable]
 		public class DSP_RMS_Block_Basic {
 			public DSP_FractionInteger reference_freq = new DSP_FractionInteger();
 			public UInt16 meter_hookup_type;
@@ -346,6 +350,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 		}
 
 
+		[Serializable]
 		public class DSP_RMS_Block_Cal {
 			public DSP_FractionInteger[] gains = new DSP_FractionInteger[9];
 			public UInt16[] offsets = new UInt16[9];
@@ -381,10 +386,12 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 		}
 
+		[Serializable]
 		public struct DSP_Waveshape_Bounds {
 			public UInt16 above;
 			public UInt16 below;
 		}
+		[Serializable]
 		public class DSP_RMS_Block_WaveSet {
 			public UInt16 voltage_rms_valid;
 			public UInt16 voltage_pretrigger_valid;
@@ -468,6 +475,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 		}
 
+		[Serializable]
 		public class DSP_RMS_Block_Transfer {
 			public UInt16 num_channels;
 			public UInt16[] channel_num = new UInt16[16];
@@ -541,6 +549,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 		}
 
+		[Serializable]
 		public class DSP_RMS_Block_IDs {
 			public UInt16 fpga_port_test;
 			public byte[] dsp_runtime_type = new byte[2];
@@ -586,6 +595,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 		}
 
+		[Serializable]
 		public class DSP_ADC_Block_Factors {
 			public Double[] logical_raw_sample_factor = new Double[9];
 			public Double[] physical_raw_sample_factor = new Double[9];
@@ -636,6 +646,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 		}
 
+		[Serializable]
 		public class Nex15_WaveCapStruct_header {
 			public UInt32 record_number; //transmission word <- offset 00
 			public UInt16 file_version; //format version       <- 04
@@ -733,6 +744,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 		}
 
+		[Serializable]
 		public class Nex15_WaveCapStruct_sample {
 			public byte[] reserved = new byte[12];		// offset 04
 			public UInt32 dsp_time_counter;			// offset 00
@@ -767,6 +779,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 		}
 
+		[Serializable]
 		public class Nex15_WaveCapStruct_rms {
 			private bool version_supports_usec;
 
@@ -802,6 +815,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 		}
 
+		[Serializable]
 		public class Nex15_WaveCapStruct { 
 			public Nex15_WaveCapStruct_header header = new Nex15_WaveCapStruct_header();
 			public string samples_tag;
@@ -926,6 +940,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 		}
 
+		[Serializable]
 		public class Nex15_WaveCapFile {
 			public Nex15_WaveCapStruct fs;
 			public int record_size;

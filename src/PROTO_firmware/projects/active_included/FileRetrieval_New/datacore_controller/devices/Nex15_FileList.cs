@@ -300,7 +300,7 @@ namespace RALDARA.LogRetrieval
         private FileInterface _get_header_output_file(LOG_TYPES log_type)
         {
             DirectoryInterface dirint = new di_FileSystem();
-            dirint.location = util.make_filename(LogRetrievalManager.get_meter_root_folder(Settings.cur_local_path), "LOGS\\" + log_type.ToString());
+            dirint.location = util.make_filename(LogRetrievalManager.get_meter_root_folder(Settings.cur_local_path), "logs\\" + log_type.ToString());
             FileInterface fi = dirint.query_fi();
             fi.filename = "LogHeader.csv";
             fi.mode = FI_OPEN_MODE.APPEND;
