@@ -92,6 +92,25 @@ namespace LogRetrieval.Tests
             }
         }
 
+        static string in_process_dir;
+
+        /// <summary>
+        /// Points the test process's own settings (registry, HOME, TEMP) at a folder of its own, once,
+        /// before the program's classes are first used in this process.
+        /// </summary>
+        public static string in_process()
+        {
+            if (in_process_dir == null)
+            {
+                in_process_dir = Path.Combine(Path.GetTempPath(), "lr_" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(in_process_dir);
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(in_process_dir, "reg"));
+                Environment.SetEnvironmentVariable("HOME", in_process_dir);
+                Environment.SetEnvironmentVariable("TEMP", in_process_dir);
+            }
+            return in_process_dir;
+        }
+
         static string[] concat(string[] a, string[] b)
         {
             string[] r = new string[a.Length + b.Length];

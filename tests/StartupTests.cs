@@ -83,16 +83,14 @@ namespace LogRetrieval.Tests
         [Fact]
         public void DoNothingRunsUntilCancelThenEndsAborted()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "lr_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(dir, "reg"));
-            Environment.SetEnvironmentVariable("HOME", dir);
+            string dir = ProgramRun.in_process();
             string ret = Path.Combine(dir, "run.ret");
             string[] args = new string[] { "LogRetrieval.exe", "-do_nothing", "-retlog", ret };
 
             int result = 0;
             Thread ui = new Thread(delegate()
             {
+                GLOBALS.frm_graphical_retrieval = new RALDARA.LogRetrieval.Forms.frmGraphicalRetrieval();
                 MethodInfo main = typeof(LogParser).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
                 Thread press = new Thread(delegate()
                 {
@@ -113,6 +111,7 @@ namespace LogRetrieval.Tests
             ui.Start();
             Assert.True(ui.Join(60000));
             Environment.ExitCode = 0;
+            LogRetrievalManager.Resume();
             Assert.Equal((int)ReturnStatus.CODES.ABORTED, result);
             Assert.StartsWith("MASTER\r\n , Success, ABORTED\r\n", File.ReadAllText(ret));
         }

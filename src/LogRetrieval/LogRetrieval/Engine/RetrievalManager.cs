@@ -648,6 +648,7 @@ namespace RALDARA.LogRetrieval.Utilities
             //
             Log.print("Exporting Programmable Settings to '<color=FF00FF00>"+util.make_filename(ps_di.location, ps_fi.filename)+"<color=FF000000>'.");
             rtn = GLOBALS.device.ps.export(ps_fi, EXPORT_FORMAT.FLAT_FILE);
+            ps_fi.close();
             if (rtn > 0)
                 Log.append("<color=FF0000FF>Success.");
             else
