@@ -46,7 +46,7 @@ namespace LogRetrieval.Tests
                 string interval = File.ReadAllText(Meter.files(run.dir, "INTERVAL_1", "csv")[0]);
                 Assert.Contains("2026/01/02 03:15:00.000, 44, 55, 66", interval);
                 string events = File.ReadAllText(Meter.files(run.dir, "SYSTEM_EVENT", "csv")[0]);
-                Assert.Contains("2026/01/02 03:01:00", events);
+                Assert.Contains("2026/01/02 03:01:00.000, '06010F0000000000, Log Download Event, ", events);
 
                 string[] nbl = Meter.files(run.dir, "PQ_LOG", "nbl");
                 Assert.Equal(NBL_START + 64 + 3 * 128 + 16, new FileInfo(nbl[0]).Length);
