@@ -38,7 +38,7 @@ namespace LogRetrieval.Tests
             using (ProgramRun run = new ProgramRun())
             {
                 string meter = Meter.make(run.dir);
-                Assert.Equal(0, run.run("-l", run.dir, "-c", meter, "-r", "ALL_LOGS"));
+                Assert.Equal(0, run.run("-l", run.dir, "-c", meter, "-r", "ALL_LOGS", "-r", "SYSTEM_EVENT"));
 
                 string pq = File.ReadAllText(Meter.files(run.dir, "PQ_LOG", "csv")[0]);
                 Assert.Contains(" , 1, 2026/01/02 03:04:06.240000, ", pq);
@@ -47,6 +47,10 @@ namespace LogRetrieval.Tests
                 Assert.Contains("2026/01/02 03:15:00.000, 44, 55, 66", interval);
                 string events = File.ReadAllText(Meter.files(run.dir, "SYSTEM_EVENT", "csv")[0]);
                 Assert.Contains("2026/01/02 03:01:00.000, '06010F0000000000, Log Download Event, ", events);
+                /* the second query of a log's header finds its folder and adds a row to LogHeader.csv */
+                string[] header = File.ReadAllLines(run.path(Meter.ROOT + "/logs/SYSTEM_EVENT/LogHeader.csv"));
+                Assert.Single(header);
+                Assert.Contains(", 2026/01/02 02:59:00.000, 0, '00000000, 2026/01/02 03:01:00.000, 1, '00000001, 2, 1048576, ", header[0]);
 
                 string[] nbl = Meter.files(run.dir, "PQ_LOG", "nbl");
                 Assert.Equal(NBL_START + 64 + 3 * 128 + 16, new FileInfo(nbl[0]).Length);
