@@ -21,7 +21,7 @@ namespace RALDARA.LogRetrieval.Forms
         protected ProgressBar progress;
         protected Button btnCancel;
         protected System.Windows.Forms.Timer timer;
-        protected Thread worker;
+        protected volatile bool running = false;
         protected bool close_requested = false;
 
         public frmGraphicalRetrieval()
@@ -73,7 +73,8 @@ namespace RALDARA.LogRetrieval.Forms
         {
             base.OnShown(e);
             timer.Start();
-            worker = new Thread(new ThreadStart(run));
+            running = true;
+            Thread worker = new Thread(new ThreadStart(run));
             worker.IsBackground = true;
             worker.Start();
         }
@@ -97,6 +98,7 @@ namespace RALDARA.LogRetrieval.Forms
                 ReturnStatus.SetReturnCode(ReturnStatus.CODES.ABORTED);
             else if (ret < 0)
                 ReturnStatus.SetReturnCode(ReturnStatus.CODES.ERROR);
+            running = false;
 
             if (Settings.close_on_completion || close_requested)
             {
@@ -127,7 +129,7 @@ namespace RALDARA.LogRetrieval.Forms
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             // the worker may be waiting on this window (Log.print): let it end first
-            if (worker != null && worker.IsAlive && !LogRetrievalManager.aborted)
+            if (running && !LogRetrievalManager.aborted)
             {
                 close_requested = true;
                 abort();
