@@ -6,9 +6,7 @@ namespace RALDARA.LogRetrieval.Logs
     public interface ItemDescriptor
     {
         uint size { get; set; }
-        byte[] ToArr();
         byte[] ToArr(bool msb);
-        void Parse(byte[] arr, int offset);
         void Parse(byte[] arr, int offset, bool reverse);
     }
 }
