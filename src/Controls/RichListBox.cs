@@ -18,6 +18,7 @@ namespace RALDARA.Controls
         {
             this.DrawMode = DrawMode.OwnerDrawFixed;
             this.HorizontalScrollbar = true;
+            this.ItemHeight = this.Font.Height + 2;
         }
 
         protected override void OnDrawItem(DrawItemEventArgs e)
@@ -53,8 +54,7 @@ namespace RALDARA.Controls
         protected float _draw_bar(DrawItemEventArgs e, int width, string value, float x)
         {
             double fill;
-            if (!double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out fill))
-                double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out fill);
+            double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out fill);
             fill = Math.Max(0, Math.Min(1, fill));
             Rectangle r = new Rectangle((int)x + 2, e.Bounds.Y + 2, width, e.Bounds.Height - 4);
             e.Graphics.FillRectangle(Brushes.Green, r.X, r.Y, (int)(width * fill), r.Height);
