@@ -1,9 +1,9 @@
 // MeterFiles: the file layouts of the Nex15 meter stand-in (a device, not rebuilt here). Each layout
-// is what LogRetrieval's parsers read (big-endian integers; ../shared/notes/meter-files.md has the
-// offsets): ProgrammableSettings.cs (NX1500.nps), MeterId_File.cs (METERID.BIN), BootInfo_File.cs,
-// RunInfo_File.cs, InstalledBoardStatus_File.cs, LogHeader.cs (60-byte log headers),
-// RetrieverInterfaces_-_Nex15.cs (data files and .DMY markers), the record classes (records) and
-// Util.cs (date and number encodings). Names are the program's, with '\' written as '/'.
+// is what LogRetrieval's parsers read (big-endian integers): ProgrammableSettings.cs (NX1500.nps),
+// MeterId_File.cs (METERID.BIN), BootInfo_File.cs, RunInfo_File.cs, InstalledBoardStatus_File.cs,
+// LogHeader.cs (60-byte log headers), RetrieverInterfaces_-_Nex15.cs (data files and .DMY markers),
+// the record classes (records) and Util.cs (date and number encodings). Names are the program's,
+// with '\' written as '/'.
 
 using System;
 using System.Collections.Generic;
@@ -57,6 +57,7 @@ namespace RALDARA.Stubs.MeterFolder
 		public static int write(meter_values v, string root)
 		{
 			_v = v;
+			_files.Clear();
 			for (int log = 1; log <= EVENT_TRIGGERED; log++)
 			{
 				_items[log] = Math.Max(1, count_values(log, 0));

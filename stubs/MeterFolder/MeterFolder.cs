@@ -1,10 +1,9 @@
 // MeterFolder: a stand-in for a Nex15 meter (a device, not rebuilt here). It writes the files that a
 // Nex15 meter holds, the way LogRetrieval reads them from a folder ("-c <folder>"), from values given
-// in a small text file and on its command line. The layouts come from what the program's parsers
-// read (see MeterFiles.cs); this program does not use the program's classes.
+// in a small text file. The layouts come from what the program's parsers read (see MeterFiles.cs);
+// this program does not use the program's classes.
 //
-// Usage:  MeterFolder.exe <values.txt> <out_dir> ["<line>" ...]
-//   Each argument after <out_dir> is one more line of the values file, read after the file.
+// Usage:  MeterFolder.exe <values.txt> <out_dir>
 //
 // Values file: one statement a line, fields separated by blanks, '#' starts a comment.
 //   DESIGNATION <name>          meter designation, 1-16 ASCII characters (default NEX1500)
@@ -211,7 +210,7 @@ namespace RALDARA.Stubs.MeterFolder
 		{
 			if (args.Length < 2)
 			{
-				Console.Error.WriteLine("usage: MeterFolder.exe <values.txt> <out_dir> [\"<line>\" ...]");
+				Console.Error.WriteLine("usage: MeterFolder.exe <values.txt> <out_dir>");
 				return 2;
 			}
 			try
@@ -221,10 +220,6 @@ namespace RALDARA.Stubs.MeterFolder
 				for (int i = 0; i < lines.Length; i++)
 				{
 					values.read_line(lines[i], args[0] + ":" + (i + 1));
-				}
-				for (int i = 2; i < args.Length; i++)
-				{
-					values.read_line(args[i], "argument " + (i + 1));
 				}
 				int count = meter_files.write(values, args[1]);
 				Console.WriteLine("MeterFolder: " + count + " records written to " + args[1]);
