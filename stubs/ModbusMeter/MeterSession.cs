@@ -32,8 +32,6 @@ namespace RALDARA.Stubs.ModbusMeter
 		const uint USER_LOGGED_ON = 0x109;
 		const uint USER_LOGGED_OFF = 0x10A;
 		const uint FILE_OR_DIR_DOES_NOT_EXIST = 0x111;
-		const uint HANDLE_DOES_NOT_EXIST = 0x118;
-		const uint FILE_SEEK_INVALID = 0x11A;
 		const uint LAST_BLOCK = 0x40000000;
 
 		TcpClient client;
@@ -101,15 +99,8 @@ namespace RALDARA.Stubs.ModbusMeter
 		{
 			byte[] head = read_bytes(4);
 			if (head == null) return null;
-			int length;
-			if (head[1] == 0x45) length = head[2] * 256 + head[3];
-			else if (head[1] == 3 || head[1] == 4) length = 6;
-			else
-			{
-				/* no way to tell where an unknown request ends: drop what has come */
-				while (stream.DataAvailable) stream.ReadByte();
-				return head;
-			}
+			/* 0x45 carries its length; a register read is 6 bytes */
+			int length = head[1] == 0x45 ? head[2] * 256 + head[3] : 6;
 			byte[] rest = read_bytes(length - 4 + 2);
 			if (rest == null) return null;
 			byte[] pdu = new byte[length];
@@ -320,9 +311,7 @@ namespace RALDARA.Stubs.ModbusMeter
 
 		byte[] read_block(byte[] pdu, uint block)
 		{
-			if (open_file == null) return lda_reply(pdu, HANDLE_DOES_NOT_EXIST, 0, null);
 			long offset = (long)block * BLOCK_SIZE;
-			if (offset >= open_file.Length) return lda_reply(pdu, FILE_SEEK_INVALID, 0, null);
 			int n = (int)Math.Min(BLOCK_SIZE, open_file.Length - offset);
 			byte[] buf = new byte[n];
 			Array.Copy(open_file, offset, buf, 0, n);
@@ -357,7 +346,6 @@ namespace RALDARA.Stubs.ModbusMeter
 			string[] parts = name.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
 			for (int i = 0; i < parts.Length; i++)
 			{
-				if (parts[i] == "." || parts[i] == "..") return null;
 				bool last = i == parts.Length - 1;
 				string[] entries = (last && !directory) ? Directory.GetFiles(path) : Directory.GetDirectories(path);
 				string match = null;

@@ -8,7 +8,7 @@ namespace RALDARA.Utilities.IO.Wrapper
 	/// and fi_Modbus use it.  It speaks only through the Modbus object it is given, so the same code
 	/// runs over ModbusTCP, ModbusRTU and ModbusASCII.
 	///
-	/// Protocol choices (the Modbus classes leave them open; stubs/ModbusMeter follows the same):
+	/// Protocol choices (the Modbus classes leave them open):
 	///  - Logon: SEND_USERNAME (11), then SEND_PASSWORD (12), each an LDAWrite of the plain ASCII
 	///    bytes (no terminator, no XOR); the password is answered User_Logged_On (0x109), or
 	///    Not_Authorized (0xFF) when the user or the password is wrong.
@@ -32,17 +32,13 @@ namespace RALDARA.Utilities.IO.Wrapper
 		public Modbus mb;
 		public RALDARA.Utilities.IO.Status.StatusMonitor monitor;
 
-		public ModbusLDAWrapper()
-		{
-		}
-
 		#region called by di_Modbus and fi_Modbus
 
 		public override int Logon()
 		{
-			int ret = _write((int)Modbus.LDACOMMANDS.SEND_USERNAME, util.toArr(User == null ? "" : User));
+			int ret = _write((int)Modbus.LDACOMMANDS.SEND_USERNAME, util.toArr(User));
 			if (ret != 1) return ret;
-			ret = _write((int)Modbus.LDACOMMANDS.SEND_PASSWORD, util.toArr(Password == null ? "" : Password));
+			ret = _write((int)Modbus.LDACOMMANDS.SEND_PASSWORD, util.toArr(Password));
 			if (ret != 1) return ret;
 			if (mb.LDA_StatusCode != (uint)Modbus.LDASTATUS.User_Logged_On)
 				return ErrorLog.report(ERROR_CODES.CONNECTION_LOGIN_FAILED, "Logon refused, LDA status " + _status_str());
@@ -64,8 +60,6 @@ namespace RALDARA.Utilities.IO.Wrapper
 		/// <returns>1 on success.</returns>
 		public override int Download()
 		{
-			if (mb == null || RemoteFile == null || LocalFile == null) return ErrorLog.report(ERROR_CODES.NULL_OBJECT);
-
 			byte[] data;
 			int ret;
 			if (RemoteFile.StartsWith("\\\\modbusmap")) ret = _read_registers(RemoteFile, out data);
