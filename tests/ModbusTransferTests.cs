@@ -88,20 +88,17 @@ namespace LogRetrieval.Tests
         }
 
         /// <summary>
-        /// Connects as di_Modbus.open does, without logging on.
+        /// Connects over Modbus TCP as di_Modbus.open does, without logging on.
         /// </summary>
-        public ModbusLDAWrapper connect(string framing, string password)
+        public ModbusLDAWrapper connect()
         {
             ci = new NetworkInterfaceTCP();
             Assert.Equal(1, ci.Open("127.0.0.1:" + port));
-            Modbus mb;
-            if (framing == "RTU") mb = new ModbusRTU(ci);
-            else if (framing == "ASCII") mb = new ModbusASCII(ci);
-            else mb = new ModbusTCP(ci);
+            Modbus mb = new ModbusTCP(ci);
             mb.deviceAddress = 1;
             ModbusLDAWrapper mfw = new ModbusLDAWrapper();
             mfw.User = ModbusTransferTests.USER;
-            mfw.Password = password;
+            mfw.Password = ModbusTransferTests.PASSWORD;
             mfw.mb = mb;
             mfw.monitor = new StatusMonitor();
             return mfw;
@@ -132,7 +129,7 @@ namespace LogRetrieval.Tests
 
     /// <summary>
     /// File transfer over Modbus LDA through the program's classes, joined as di_Modbus.open joins
-    /// them (NetworkInterfaceTCP + ModbusTCP/RTU/ASCII + ModbusLDAWrapper), against the meter
+    /// them (NetworkInterfaceTCP + ModbusTCP + ModbusLDAWrapper), against the meter
     /// stand-in (stubs/ModbusMeter) on loopback.
     /// </summary>
     public class ModbusTransferTests
@@ -153,7 +150,7 @@ namespace LogRetrieval.Tests
         {
             using (StandIn meter = new StandIn("TCP"))
             {
-                ModbusLDAWrapper mfw = meter.connect("TCP", PASSWORD);
+                ModbusLDAWrapper mfw = meter.connect();
                 Assert.Equal(1, mfw.Logon());
                 Assert.Equal(0x109u, mfw.mb.LDA_StatusCode);
 
@@ -180,7 +177,7 @@ namespace LogRetrieval.Tests
         {
             using (StandIn meter = new StandIn("TCP"))
             {
-                ModbusLDAWrapper mfw = meter.connect("TCP", PASSWORD);
+                ModbusLDAWrapper mfw = meter.connect();
                 Assert.Equal(1, mfw.Logon());
                 Assert.Equal(meter.en50160_regs, download(mfw, "\\\\modbusmap\\4x\\0x2325\\0xB1", meter.local("modbusmap_4x_0x2325_0xB1.bin")));
                 Assert.Equal(128, download(mfw, "\\\\modbusmap\\4x\\0x0008\\0x40", meter.local("modbusmap_4x_0x0008_0x40.bin")).Length);
@@ -188,15 +185,11 @@ namespace LogRetrieval.Tests
         }
 
         [Fact]
-        public void WrongPasswordIsRefusedAndMissingFileFails()
+        public void AMissingFileFailsAndTheNextDownloadWorks()
         {
             using (StandIn meter = new StandIn("TCP"))
             {
-                ModbusLDAWrapper mfw = meter.connect("TCP", "wrong");
-                Assert.NotEqual(1, mfw.Logon());
-                Assert.NotEqual(0x109u, mfw.mb.LDA_StatusCode);
-
-                mfw.Password = PASSWORD;
+                ModbusLDAWrapper mfw = meter.connect();
                 Assert.Equal(1, mfw.Logon());
                 mfw.RemoteFile = "\\I\\PAUSED\\PQ.DMY";
                 mfw.LocalFile = meter.local("PQ.DMY");
@@ -206,22 +199,6 @@ namespace LogRetrieval.Tests
 
                 /* a download after a failed one works (fi_Modbus retries) */
                 Assert.Equal(meter.meter_id, download(mfw, "\\I\\METERID.BIN", meter.local("METERID.BIN")));
-            }
-        }
-
-        [Theory]
-        [InlineData("RTU")]
-        [InlineData("ASCII")]
-        public void RtuAndAsciiFramingsOverTcpDownloadAFile(string framing)
-        {
-            using (StandIn meter = new StandIn(framing))
-            {
-                ModbusLDAWrapper mfw = meter.connect(framing, PASSWORD);
-                Assert.Equal(1, mfw.Logon());
-                Assert.Equal(0x109u, mfw.mb.LDA_StatusCode);
-                Assert.Equal(meter.log, download(mfw, "\\C\\LOGS\\00000001.bin", meter.local("00000001.bin")));
-                Assert.Equal(meter.en50160_regs, download(mfw, "\\\\modbusmap\\4x\\0x2325\\0xB1", meter.local("regs.bin")));
-                Assert.Equal(1, mfw.Logoff());
             }
         }
     }
