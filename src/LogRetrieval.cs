@@ -219,12 +219,7 @@ namespace RALDARA.LogRetrieval
         protected int _export_records(EXPORT_FORMAT format)
         {
             _export_log_header();
-            for (int i = 0; i < this.log.retrieved_records.Count; ++i)
-            {
-                base_RecordObj rec = this.log.retrieved_records[i];
-                rec.rec_desc = this.log.rec_desc;   // the descriptor is not kept with the record
-                rec.export(this._output, format);
-            }
+            _write_records(format);
             _export_log_end();
 
             return 1;
@@ -239,15 +234,19 @@ namespace RALDARA.LogRetrieval
             _output.seek(log_start_pos);
             _output.write(util.toArr(tag, 1, 16), 16);
             _output.seek(tmp_pos);
-            for (int i = 0; i < this.log.retrieved_records.Count; ++i)
-            {
-                base_RecordObj rec = this.log.retrieved_records[i];
-                rec.rec_desc = this.log.rec_desc;
-                rec.export(this._output, EXPORT_FORMAT.NBL_LOG_RECORD_SS);
-            }
+            _write_records(EXPORT_FORMAT.NBL_LOG_RECORD_SS);
             _export_log_end(0x08);
 
             return 1;
+        }
+        protected void _write_records(EXPORT_FORMAT format)
+        {
+            for (int i = 0; i < this.log.retrieved_records.Count; ++i)
+            {
+                base_RecordObj rec = this.log.retrieved_records[i];
+                rec.rec_desc = this.log.rec_desc;   // the descriptor is not kept with the record
+                rec.export(this._output, format);
+            }
         }
 
         protected int _export_INTERVAL()
