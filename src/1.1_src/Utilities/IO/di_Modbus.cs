@@ -44,11 +44,13 @@ namespace RALDARA.Utilities.IO
 				if( this._connType == CONNECTION_TYPE.NETWORK )
 				{
 					string hostport = this._remote_host + ":" + this._remote_port;
-					return "mftn://" + hostport + "," + proto + "/" + this._remote_dir;  
+					return "mftn://" + hostport + "," + this._deviceAddress + "," + proto + this._remote_dir;  
 				}
 				else {
-					string hostport = this._remote_host + ":" + this._serialPortSettings + "," + proto;
-					return "mfts://" + hostport + "/" + this._remote_dir;  
+					string settings = this._serialPortSettings ?? "";
+					int sep = settings.IndexOf(',');
+					string hostport = (sep < 0 ? settings : settings.Substring(0, sep) + ":" + settings.Substring(sep + 1)) + "," + this._deviceAddress + "," + proto;
+					return "mfts://" + hostport + this._remote_dir;  
 				}
 			}
 			set {
@@ -202,6 +204,7 @@ namespace RALDARA.Utilities.IO
 			this._mfw.AbortTransmission(out ec);
 			this._mfw.Close(out ec);
 			ec = this._mfw.Logoff();
+			this._ci.Close();
 			this._state = DI_STATE.CLOSED;
 			return 1;
 		}
