@@ -105,7 +105,7 @@ namespace RALDARA.Utilities.IO.Wrapper
                     if (areByteArraysEqual(fileData, 0, header, 0, 16)) 
                     {
                         data = new byte[32768]; // Settings data should only be 32K - the first 16 bytes are the FW header
-                        Array.Copy(fileData, 16, data, 0, fileData.Length - 16);
+                        Array.Copy(fileData, 16, data, 0, Math.Min(fileData.Length - 16, data.Length));
                         result = true;
                         results = "File has been read in";
                     }
@@ -311,6 +311,7 @@ namespace RALDARA.Utilities.IO.Wrapper
 
                             #endregion
 
+                            result = -1;
                             resultStr = "Programmable Settings sent";
                             MsgLog.report(resultStr); 
 
