@@ -33,7 +33,7 @@ namespace RALDARA.Utilities.IO
                 if (fs != null) fs.Close();
             }
 
-            lines = contents.Split( new char[2]{'\r','\n'});
+            lines = contents.Split( new string[3]{"\r\n","\r","\n"}, StringSplitOptions.None);
 
             return lines;
         }
