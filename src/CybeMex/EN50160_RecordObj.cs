@@ -305,6 +305,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 
                     for (int i = 0; i < 6; i++)
                         _out.write(string.Format("{0:f}, ", status[i]));
+                    _out.write("\r\n");
                 }
                 return 1;
             }
