@@ -16,6 +16,8 @@ namespace LogRetrieval.Tests
         {
             using (ProgramRun run = new ProgramRun())
             {
+                /* a folder in the error log's place: the log cannot be opened, and the run goes on */
+                Directory.CreateDirectory(Path.Combine(run.home, "Meter Data", "LogRetrieval_error_log__" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt"));
                 Assert.Equal(0, run.run_plain());
                 string[] rets = Directory.GetFiles(Path.Combine(run.home, "Meter Data"), "*.ret");
                 Assert.Single(rets);

@@ -143,11 +143,13 @@ public class ErrorLog {
         protected static int _append_FILE(string str, ErrorLocation.LocationID id, 
              int func_loc_id) {
             int ret_val = 1;
-            FileStream fs = new FileStream(output_location + System.IO.Path.DirectorySeparatorChar + ERROR_LOG_NAME
-                    + "__" + System.DateTime.Now.ToString("yyyy-MM-dd") + ".txt", FileMode.Append, FileAccess.Write);
-            StreamWriter sw = new StreamWriter(fs);
+            FileStream fs = null;
+            StreamWriter sw = null;
             try
             {
+                fs = new FileStream(output_location + System.IO.Path.DirectorySeparatorChar + ERROR_LOG_NAME
+                    + "__" + System.DateTime.Now.ToString("yyyy-MM-dd") + ".txt", FileMode.Append, FileAccess.Write);
+                sw = new StreamWriter(fs);
                 sw.WriteLine(_gen_output_str(str, id, func_loc_id));
             } catch (Exception)
             {
