@@ -167,13 +167,13 @@ namespace RALDARA.FtpLogRetrieval.Logs.RecordObjs
             arr.write(this.desired_state.toArr(), 2);
 
             arr.write(util.toArr((byte)(int)this.cmd_target), 1);
-            arr.write(util.toHex(this.cmd_state));
+            arr.write(util.toArr(this.cmd_state), 1);
 
             arr.write(this.state_change_success.toArr(), 2);
             arr.write(this.reserved, 13);
 
             if (ret > 0)
-                return 32;
+                return 64;
 
             return ret;
         }
