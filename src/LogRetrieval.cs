@@ -538,10 +538,10 @@ namespace RALDARA.LogRetrieval
                 // write log header minus end position.
                 log.header.oldest_time = (old_time.Year < 2000)  ? log.header.oldest_time : old_time;
                 log.header.oldest_external_index = ReturnStatus.log[logtype].fields.StartRecord;
-                log.header.oldest_internal_index = old_index;
+                log.header.oldest_internal_index = (old_time.Year < 2000) ? log.header.oldest_internal_index : old_index;
                 log.header.newest_time = (new_time.Year < 2000) ? log.header.newest_time : new_time;
                 log.header.newest_external_index = ReturnStatus.log[logtype].fields.EndRecord;
-                log.header.newest_internal_index = new_index;
+                log.header.newest_internal_index = (new_time.Year < 2000) ? log.header.newest_internal_index : new_index;
                 log.header.record_count = num_records;
                 uint old_rec_size = log.header.record_size;
                 switch (logtype)
@@ -904,7 +904,7 @@ namespace RALDARA.LogRetrieval
             [TypeSerializer.Serialize(array_size = 11, order = 0x047)]
             public short[] rms_gain_factors;
 
-            [Serialize(array_size = 33, order = 0x05D)]
+            [Serialize(array_size = 35, order = 0x05D)]
             public byte[] r1 = new byte[35];
 
             public NBL_PQ_Record(PQ_RecordObj.Nex15_PQRecord obj)
