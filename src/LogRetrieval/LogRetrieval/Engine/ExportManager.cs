@@ -107,15 +107,18 @@ namespace RALDARA.LogRetrieval
 
         public int export(base_RecordObj obj)
         {
+            int rtn = 1;
             if (_nbl != null)
             {
-                _nbl.export(obj);
+                if (_nbl.export(obj) <= 0)
+                    rtn = -1;
             }
             if (_csv != null)
             {
-                _csv.export(obj);
+                if (_csv.export(obj) <= 0)
+                    rtn = -1;
             }
-            return 1;
+            return rtn;
         }
 
         public int close()

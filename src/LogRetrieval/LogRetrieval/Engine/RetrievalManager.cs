@@ -293,7 +293,10 @@ namespace RALDARA.LogRetrieval.Utilities
             while (cur_rec < records)
             {
                 if (_abort == true)
+                {
+                    fi.close();
                     return _abort_exit();
+                }
                 //
                 base_RecordObj ro;
                 rtn = li.retrieve_record_e(out ro, (int)i);
@@ -405,7 +408,11 @@ namespace RALDARA.LogRetrieval.Utilities
                 while (cur_rec2 < records)
                 {
                     if (_abort == true)
+                    {
+                        em.close();
+                        li2.end_retrieval();
                         return _abort_exit();
+                    }
                     //
                     base_RecordObj ro;
                     rtn = li2.retrieve_record_e(out ro, (int)i);
@@ -434,7 +441,10 @@ namespace RALDARA.LogRetrieval.Utilities
                         }
                         //
                         rtn = em.export(ro);
-                        ReturnStatus.log[logtype].fields.NumRecords_Success += 1;
+                        if (rtn > 0)
+                            ReturnStatus.log[logtype].fields.NumRecords_Success += 1;
+                        else
+                            ReturnStatus.log[logtype].fields.NumRecords_Error += 1;
                         num_rec++;
                         //
                         _update_currents(logtype, (int)cur_rec2, (int)records);
