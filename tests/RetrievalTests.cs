@@ -103,7 +103,7 @@ namespace LogRetrieval.Tests
             {
                 run.setting("Settings", "max_records_stored", "100");
                 string meter = Meter.make(run.dir);
-                Assert.Equal(0, run.run("-l", run.dir, "-c", meter, "-re", "PQ_LOG", "-e", "PQ_LOG", "CSV", "-re", "LIMIT_LOG"));
+                Assert.Equal(0, run.run("-l", run.dir, "-c", meter, "-re", "PQ_LOG", "-e", "PQ_LOG", "CSV", "-re", "LIMIT_LOG", "-re", "DIGITAL_OUTPUT"));
 
                 long size = NBL_START + 64 + 3 * 128 + 16;
                 Assert.Equal(size, new FileInfo(run.path(Meter.ROOT + "/logs/PQ_LOG/PQ_LOG.nbl")).Length);
@@ -126,6 +126,8 @@ namespace LogRetrieval.Tests
                 string text = System.Text.Encoding.ASCII.GetString(limit);
                 Assert.Contains("SEQ EVT DE BLOCK", text);
                 Assert.Contains("SEQ EVT SS BLOCK", text);
+                /* the detail block holds one 64-byte record, the status-summary block one of 16 bytes */
+                Assert.Equal(NBL_START + 64 + 64 + 16 + 64 + 16 + 16, new FileInfo(run.path(Meter.ROOT + "/logs/DIGITAL_OUTPUT/DIGITAL_OUTPUT.nbl")).Length);
             }
         }
 

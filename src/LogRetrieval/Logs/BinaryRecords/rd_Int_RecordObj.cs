@@ -184,7 +184,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
             arr.write(this.prev_state.toArr(), 2);
             arr.write(this.desired_state.toArr(), 2);
             arr.write(RALDARA.Utilities.util.toArr((byte)(int)(this.cmd_target)), 1);
-            arr.write(RALDARA.Utilities.util.toHex(cmd_state));
+            arr.write(RALDARA.Utilities.util.toArr(this.cmd_state), 1);
             arr.write(this.state_change_success.toArr(), 2);
             arr.write(this.reserved, 13);
             if (b > 0)
