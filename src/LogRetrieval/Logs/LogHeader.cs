@@ -89,12 +89,12 @@ namespace RALDARA.FtpLogRetrieval.Logs
                     return ErrorLog.report(ERROR_CODES.UNABLE_TO_OPEN_FILE);
                 }
             }
-            int num = _out.write("'" + DateTime.Now.ToString("yyyy/MM/dd hh:mm:ss.fff") + ", ");
+            int num = _out.write("'" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff") + ", ");
             num |= _out.write(this.record_size + ", ");
-            num |= _out.write(this.oldest_time.ToString("yyyy/MM/dd hh:mm:ss.fff") + ", ");
+            num |= _out.write(this.oldest_time.ToString("yyyy/MM/dd HH:mm:ss.fff") + ", ");
             num |= _out.write(this.oldest_external_index + ", ");
             num |= _out.write("'" + util.toHex((long) this.oldest_internal_index) + ", ");
-            num |= _out.write(this.newest_time.ToString("yyyy/MM/dd hh:mm:ss.fff") + ", ");
+            num |= _out.write(this.newest_time.ToString("yyyy/MM/dd HH:mm:ss.fff") + ", ");
             num |= _out.write(this.newest_external_index + ", ");
             num |= _out.write("'" + util.toHex((long) this.newest_internal_index) + ", ");
             num |= _out.write(this.record_count + ", ");
