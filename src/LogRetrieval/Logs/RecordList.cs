@@ -28,7 +28,14 @@ namespace RALDARA.LogRetrieval.Logs
 
         public void Remove(base_RecordObj value)
         {
-            base.List.Remove(value);
+            for (int i = 0; i < base.List.Count; i++)
+            {
+                if (this[i].record_num == value.record_num && this[i].timestamp == value.timestamp)
+                {
+                    base.List.RemoveAt(i);
+                    return;
+                }
+            }
         }
 
         public void Insert(int index, base_RecordObj value)
