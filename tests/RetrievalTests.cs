@@ -142,6 +142,12 @@ namespace LogRetrieval.Tests
                 byte[] data = File.ReadAllBytes(interval);
                 Array.Resize(ref data, data.Length - 4);
                 File.WriteAllBytes(interval, data);
+                /* a one-channel transient record, too small for detail blocks */
+                string trans = Path.Combine(meter, "I/trans.bin");
+                byte[] head = File.ReadAllBytes(trans);
+                head[2] = 0x0D;
+                head[3] = 0x60;
+                File.WriteAllBytes(trans, head);
 
                 run.run("-l", run.dir, "-c", meter, "-r", "ALL_LOGS");
                 string ret = run.ret;

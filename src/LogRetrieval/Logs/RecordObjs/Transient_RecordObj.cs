@@ -237,7 +237,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
           max_transient_neg_pk_sam_durat[i]	    = RALDARA.Utilities.util.ToUInt16( arr, 56 + i2, is_msb);
         }
 
-        frame_update_timestamp_word_4		      = RALDARA.Utilities.util.ToUInt16(arr, 61, is_msb);
+        frame_update_timestamp_word_4		      = RALDARA.Utilities.util.ToUInt16(arr, 62, is_msb);
 
         return 1;
       }
@@ -359,7 +359,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
           }
         }
         ushort record_version = RALDARA.Utilities.util.ToUInt16( fs.record_version, 0, true);
-        if (record_version > 2)
+        if (record_version > 2 && detail_blocks != null)
         {
           //transient_record_details blocks
           _out.write(string.Format("-----------------------------------------\r\n"));
