@@ -37,7 +37,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 
 		public virtual int import(byte[] arr) { return this.import(arr, true); }
 		public virtual int import(byte[] arr, bool is_msb) { 
-			this.record_arr = new byte[ this._rec_desc.record_size ];
+			this.record_arr = new byte[ this._rec_desc != null ? (int)this._rec_desc.record_size : arr.Length ];
 			Array.Copy(arr, this.record_arr, Math.Min(arr.Length, this.record_arr.Length));
 			return 1;
 		}
