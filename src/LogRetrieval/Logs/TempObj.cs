@@ -44,7 +44,7 @@ namespace RALDARA.LogRetrieval.Logs
 
         public int Store(object obj)
         {
-            if (this._offset < 0L)
+            if (this._offset < 0L || this.format == TEMPOBJ_FORMAT.SERIALIZED)
             {
                 this._file.stream.Seek(0L, SeekOrigin.End);
                 this._offset = this._file.stream.Position;
