@@ -52,9 +52,11 @@ namespace RALDARA.Utilities {
             report(str, InfoType.CHAN_BROADCAST);
         }
         public static void report(string str, InfoType channel) {
+            string base_str = str;
             foreach (DictionaryEntry key_value in msg_listeners) {
                 /* Ensure message meet channel requirements */
                 MsgListenerObj obj = (MsgListenerObj) key_value.Value;
+                str = base_str;
 
                 string function_str;
                 if (((obj.type | channel) &
@@ -84,9 +86,11 @@ namespace RALDARA.Utilities {
 
         ////////////////////////////////////////
         public static void report(string str, string named_channel) {
+            string base_str = str;
             foreach (DictionaryEntry key_value in msg_listeners) {
                 /* Ensure message meet channel requirements */
                 MsgListenerObj obj = (MsgListenerObj) key_value.Value;
+                str = base_str;
                 string key = (string) key_value.Key;
 
                 if ((obj.type & InfoType.ACTN_APPEND_FUNCTION) == InfoType.ACTN_APPEND_FUNCTION) {
@@ -107,9 +111,11 @@ namespace RALDARA.Utilities {
 
         ////////////////////////////////////////
         public static void report(string str, string named_channel, InfoType channel) {
+            string base_str = str;
             foreach (DictionaryEntry key_value in msg_listeners) {
                 /* Ensure message meet channel requirements */
                 MsgListenerObj obj = (MsgListenerObj) key_value.Value;
+                str = base_str;
                 string key = (string) key_value.Key;
 
                 string function_str;
@@ -188,6 +194,7 @@ namespace RALDARA.Utilities {
 
         private static int _report_on_channels(MsgLog.MsgListenerObj obj, string msg, MsgLog.InfoType channel) {
             int ret_val = 0;
+            InfoType plvl = channel & InfoType.MASK_PLVL;
             channel &= InfoType.MASK_CHANNEL;
 
             for (InfoType cur_channel = InfoType.CHAN_FUNCTION_TRACE; 
@@ -198,7 +205,7 @@ namespace RALDARA.Utilities {
                     || (obj.type & InfoType.MASK_CHANNEL) == 0) {
 
                     if ((obj.type & InfoType.MASK_PLVL) == 
-                            (channel & InfoType.MASK_PLVL)) {
+                            plvl) {
                         obj.action(msg);
                         ret_val++;
                         if ((obj.type & InfoType.MASK_CHANNEL) == 0)
