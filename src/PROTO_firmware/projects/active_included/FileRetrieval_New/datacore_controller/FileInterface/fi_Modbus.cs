@@ -120,6 +120,7 @@ namespace RALDARA.Utilities.IO
 
             if (mode == FI_OPEN_MODE.READ_ONLY)
             {
+                if (_mfw == null) return ErrorLog.report(ERROR_CODES.NULL_OBJECT);
                 _mfw.RemoteFile = _filename;
                 _mfw.LocalFile = util.make_filename(_file.dir.location, _file.filename);
                 MsgLog.report(
