@@ -148,15 +148,17 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
             if(res <= 0)
                 return -10;
 
-            arr.write(this.int_input_states.toArr(), 1);
-            for (int i = 0; i < 4; i++)
-                arr.write(this.ext_input_states[i].toArr(), 1);
-            arr.write(this.ext_valid.toArr(), 1);
-            arr.write(this.reserved, 2);
+            res = arr.write(this.int_input_states.toArr(), 1);
+            for (int i = 0; i < 4 && res > 0; i++)
+                res = arr.write(this.ext_input_states[i].toArr(), 1);
+            if (res > 0)
+                res = arr.write(this.ext_valid.toArr(), 1);
+            if (res > 0)
+                res = arr.write(this.reserved, 2);
             
             if (res <= 0)
                 return res;
-            return 32;
+            return 16;
         }
 
         protected int export_NBL_LOG_RECORD_SS(FileInterface arr)
