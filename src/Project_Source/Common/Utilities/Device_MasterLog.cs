@@ -90,7 +90,8 @@ namespace RALDARA.LogRetrieval.Utilities
 				this.WriteStream(bw);
 			}
 			catch
-			{// do nothing
+			{// report failure
+				return -1;
 			}
 			finally
 			{
@@ -140,7 +141,8 @@ namespace RALDARA.LogRetrieval.Utilities
 			BinaryReader br = new BinaryReader(ms);
 
 			this.ReadStream(br);
-			this.check_tag(this.file_tag);
+			if (!this.check_tag(this.file_tag))
+				throw new IOException("Invalid Device Master Log tag");
 			result = this.check_version(this.file_version_major, this.file_version_minor);
 
 			return 1;
