@@ -87,7 +87,7 @@ namespace RALDARA.Utilities
 			for (int i = 0; i < arr.Length; i++)
 			{
 				s.Append(@"\\");
-				s.Append(arr[i].ToString("000")); 
+				s.Append(Convert.ToString(arr[i], 8).PadLeft(3, '0')); 
 			}
 			return s.ToString();
 		}
