@@ -72,7 +72,7 @@ namespace RALDARA.FtpLogRetrieval.Logs.RecordObjs
         {
             /* We've got to store off the record array in case the data needs to be written later
              or into a special format for file exportation. */
-            this.record_arr = new byte[_rec_desc.record_size];
+            this.record_arr = new byte[_rec_desc != null ? (int)_rec_desc.record_size : arr.Length];
             Array.Copy(arr, this.record_arr, Math.Min(arr.Length, this.record_arr.Length));
 
             return 1;
