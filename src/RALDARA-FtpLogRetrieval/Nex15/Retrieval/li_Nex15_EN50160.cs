@@ -124,6 +124,10 @@ namespace RALDARA.FtpLogRetrieval
             file.filename = LOG_EN50160_FILE_NAME;
             file.mode = FI_OPEN_MODE.READ_ONLY;
             record = query_record_obj();
+            if (record == null)
+            {
+                return 0;
+            }
             file.open();
             int retval = record.import(file);
             file.close();
