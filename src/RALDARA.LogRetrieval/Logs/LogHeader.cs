@@ -202,14 +202,14 @@ namespace RALDARA.LogRetrieval.Logs
             }
 
             //timestamp
-            er = _out.write("'" + DateTime.Now.ToString("yyyy/MM/dd hh:mm:ss.fff") + ", ");
+            er = _out.write("'" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff") + ", ");
             //internal stuff
             er |= _out.write(record_size + ", ");
-            er |= _out.write(oldest_time.ToString("yyyy/MM/dd hh:mm:ss.fff") + ", ");
+            er |= _out.write(oldest_time.ToString("yyyy/MM/dd HH:mm:ss.fff") + ", ");
             er |= _out.write(oldest_external_index + ", ");
             er |= _out.write("'" + RALDARA.Utilities.util.toHex(oldest_internal_index) + ", ");
 
-            er |= _out.write(newest_time.ToString("yyyy/MM/dd hh:mm:ss.fff") + ", ");
+            er |= _out.write(newest_time.ToString("yyyy/MM/dd HH:mm:ss.fff") + ", ");
             er |= _out.write(newest_external_index + ", ");
             er |= _out.write("'" + RALDARA.Utilities.util.toHex(newest_internal_index) + ", ");
 
