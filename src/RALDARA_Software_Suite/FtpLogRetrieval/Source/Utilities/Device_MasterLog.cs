@@ -69,7 +69,7 @@ namespace RALDARA.FtpLogRetrieval.Utilities
                 str = new BinaryWriter(fs);
                 WriteStream(str);
             }
-            catch { }
+            catch { throw; }
             finally
             {
                 if (str != null) str.Close();
@@ -116,7 +116,8 @@ namespace RALDARA.FtpLogRetrieval.Utilities
             ReadStream(reader);
 
             /* check the file */
-            check_tag(file_tag);
+            if (!check_tag(file_tag))
+                throw new IOException("Invalid Device Master Log tag: " + file_tag);
             ret_val = check_version(file_version_major, file_version_minor);
             if (ret_val != 0) { }
 
