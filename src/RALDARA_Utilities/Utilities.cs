@@ -249,7 +249,7 @@ namespace RALDARA.Utilities
 			}
 			else
 			{
-				Microsoft.Win32.RegistryKey node_reg = _loc_node.OpenSubKey( node );
+				Microsoft.Win32.RegistryKey node_reg = _loc_node.OpenSubKey( node, true );
 
 				if( node_reg == null )
 				{
@@ -285,7 +285,7 @@ namespace RALDARA.Utilities
 				{
 					try
 					{
-						node_reg.DeleteSubKeyTree( key );
+						_loc_node.OpenSubKey( node, true ).DeleteSubKeyTree( key );
 						result = ERROR_CODES.SUCCESS;
 					}
 					catch( System.UnauthorizedAccessException )
