@@ -311,7 +311,9 @@ namespace RALDARA.Utilities.Collections
                     // line ends at either a LF or a CF.  Windows end of line is CF+LF.
                     if (ch == '\n' || ch == '\r') {
                         in_comment = false;
-                        if ((i+1) < str.Length) {
+                        if (StringUtils.CheckSubstr(str, i, default_delim))
+                            i--;
+                        else if ((i+1) < str.Length) {
                             if (ch == '\r'  &&  str[i+1]=='\n')
                                 i++;
                             }
