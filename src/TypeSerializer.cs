@@ -139,6 +139,15 @@ namespace RALDARA.Utilities
 				}
 				return arr;
 			}
+			public static char[] ReadCharArray(BinaryReader reader, int len)
+			{
+				char[] arr = new char[len];
+				for (int i = 0; i < arr.Length; i++)
+				{
+					arr[i] = reader.ReadChar();
+				}
+				return arr;
+			}
 			public static byte[] ReadByteArray(BinaryReader reader, int len)
 			{
 				byte[] arr = reader.ReadBytes(len);
@@ -1062,7 +1071,13 @@ protected void _emit_ReadField(ILGenerator gen, FieldInfo field,
             int array_size = -1;
             FieldInfo size_field = this._get_SerializeAttribute_Size(field, out array_size);
             gen.Emit(OpCodes.Ldloc_0);
-            gen.Emit(OpCodes.Ldc_I4_S, array_size);
+            if (size_field == null)
+                gen.Emit(OpCodes.Ldc_I4, array_size);
+            else
+            {
+                gen.Emit(OpCodes.Ldloc_0);
+                gen.Emit(OpCodes.Ldfld, size_field);
+            }
             gen.Emit(OpCodes.Newarr, element_type);
             gen.Emit(OpCodes.Stloc_S, 4);
 
@@ -1270,7 +1285,10 @@ protected FieldInfo[] _sort_Fields_BySerializeAttribute(FieldInfo[] fields)
         s_fields[i] = fields[i];
         order[i] = _get_SerializeAttribute_Order(fields[i]);
     }
-    Array.Sort(order, s_fields);
+    long[] keys = new long[order.Length];
+    for (int i = 0; i < order.Length; i++)
+        keys[i] = (long)order[i] * order.Length + i;
+    Array.Sort(keys, s_fields);
     return s_fields;
 }
 protected object _get_SerializeAttribute_ReadFn(FieldInfo field)
