@@ -342,6 +342,9 @@ namespace RALDARA.Utilities.IO
 							// so be it
 							break;
 					}
+
+					hszServerName = DdeCreateStringHandle(Instance, server_name, 0);
+					hszTopicName = DdeCreateStringHandle(Instance, topic_name, 0);
 				} else {
 					break;
 				}
@@ -380,7 +383,7 @@ namespace RALDARA.Utilities.IO
 			IntPtr hres;
 
 			result = 0;
-			hres = DdeClientTransaction(buf, (uint)buf.Length, hConversation, IntPtr.Zero, (uint)CF.TEXT, (uint)XTYP.EXECUTE, 0xffffffff, ref result);
+			hres = DdeClientTransaction(buf, (uint)buf.Length, hConversation, IntPtr.Zero, (uint)CF.TEXT, (uint)XTYP.EXECUTE, RequestTimeout, ref result);
 			if (hres == IntPtr.Zero) {
 				DMLERR err;
 				err = DdeGetLastError(Instance);
@@ -449,6 +452,7 @@ namespace RALDARA.Utilities.IO
 			} 
 
 			ret_str = _HDATA_to_string(hres);
+			DdeFreeDataHandle(hres);
 
 			return ErrorLog.report(ERROR_CODES.SUCCESS);
 		}
@@ -506,7 +510,7 @@ namespace RALDARA.Utilities.IO
 			item = DdeCreateStringHandle(Instance, item_name, 0);
 
 			result = 0;
-			hres = DdeClientTransaction(buf, (uint)buf.Length, hConversation, item, (uint)CF.TEXT, (uint)XTYP.POKE, 0xffffffff, ref result);
+			hres = DdeClientTransaction(buf, (uint)buf.Length, hConversation, item, (uint)CF.TEXT, (uint)XTYP.POKE, RequestTimeout, ref result);
 
 			DdeFreeStringHandle(Instance, item);
 
@@ -553,16 +557,17 @@ namespace RALDARA.Utilities.IO
 		{
 
 
+			int ret;
 			try {
 				_item_event_dict.Add(item_name, item_event);
-				request_advise(item_name);
+				ret = request_advise(item_name);
 			} catch (ArgumentException){
 				return ErrorLog.report(ERROR_CODES.DUPLICATE_ENTRY);
 			} catch (Exception e) {
 				throw e;
 			}
 
-			return ErrorLog.report(ERROR_CODES.UNDEFINED);
+			return ret;
 		}
 
 		protected IntPtr _process_dde_event(XTYP uType, CF uFmt, IntPtr hconv,
