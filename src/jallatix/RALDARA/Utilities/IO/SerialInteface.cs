@@ -252,7 +252,7 @@ namespace RALDARA.Utilities.IO
                 Array.Copy(data, writeData, length);
                 try
                 {
-                    Write(writeData);
+                    return Write(writeData);
                 }
                 catch (InvalidOperationException e)
                 {
