@@ -763,7 +763,7 @@ namespace RALDARA.LogRetrieval
                 timing_point_index = 0;
                 sample_gain_factors = new uint[8];
                 rms_gain_factors = new short[11];
-                this.samples_filename = @".\logs\" + LOG_TYPES.WAVEFORM.ToString() + @"\csv\" + LOG_TYPES.WAVEFORM.ToString() + "_" + util.toHex((int)obj.header.record_number) + "_" + obj.starttime().ToString("yyyy-MM-dd_HH-mm-ss-fff") + ".csv";
+                this.samples_filename = @".\logs\" + LOG_TYPES.WAVEFORM.ToString() + @"\csv\" + LOG_TYPES.WAVEFORM.ToString() + "_" + util.toHex((int)obj.header.record_number) + "_" + timing_point_timestamp.ToString("yyyy-MM-dd_HH-mm-ss-fff") + ".csv";
                 this.samples_filename = this.samples_filename.PadRight(256, (char)0);
                 int num = num_samples_per_channel / 4 * obj.header.num_sample_blocks_per_channel;
                 this.num_samples = num;

@@ -359,7 +359,6 @@ namespace RALDARA.FtpLogRetrieval
             __export_DIGITAL_INPUT_DET()
         {
             _export_log_header();
-            this.log.header.export(this._output, EXPORT_FORMAT.NBL_LOG_HEADER);
             for (int i = 0; i < this.log.retrieved_records.Count; ++i)
             {
                 this.log.retrieved_records[i].export(this._output, EXPORT_FORMAT.NBL_LOG_RECORD_DET);
@@ -875,7 +874,7 @@ namespace RALDARA.FtpLogRetrieval
                 sample_gain_factors = new uint[8];
                 rms_gain_factors = new short[11];
                 samples_filename = ".\\logs\\" + LOG_TYPES.WAVEFORM.ToString() + "\\csv\\" + LOG_TYPES.WAVEFORM.ToString() + "_" + util.toHex((int)obj.header.record_number) + "_" +
-                    obj.rms_blocks[0].timestamp.ToString("yyyy-MM-dd_HH-mm-ss-fff") + ".csv";
+                    timing_point_timestamp.ToString("yyyy-MM-dd_HH-mm-ss-fff") + ".csv";
                 samples_filename = samples_filename.PadRight(256, '\0');
                 int num_sample_points_per_channel = nbl_num_samples_in_waveform_record / 4 * obj.header.num_sample_blocks_per_channel;
                 num_samples = num_sample_points_per_channel;
@@ -1166,7 +1165,7 @@ namespace RALDARA.FtpLogRetrieval
             public byte non_continuous;
             [SerializeAttribute(order = 71, array_size = 11)]
             public Int16[] rms_gain_factors;
-            [SerializeAttribute(order = 93, array_size = 33)]
+            [SerializeAttribute(order = 93, array_size = 35)]
             public byte[] r1 = new byte[35];
         }
 	}
