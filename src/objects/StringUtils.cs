@@ -152,7 +152,7 @@ namespace RALDARA.Utilities
 			for(int i=0; i<arr.Length; i++)
 			{
 				string str = arr[i].Trim();
-				if(str == null || str.Length == 0)
+				if(remove_empty && (str == null || str.Length == 0))
 				{
 					continue;
 				}
@@ -318,11 +318,34 @@ namespace RALDARA.Utilities
 			if(str == null)
 				return null;
 			
-			StringBuilder sb = new StringBuilder(str);
-			sb.Replace("\\r", "\r");
-			sb.Replace("\\n", "\n");
-			sb.Replace("\\t", "\t");
-			sb.Replace("\\\\", @"\");
+			StringBuilder sb = new StringBuilder();
+			for(int i=0; i<str.Length; i++)
+			{
+				char c = str[i];
+				if(c == '\\' && i+1 < str.Length)
+				{
+					switch(str[i+1])
+					{
+					case 'r':
+						sb.Append('\r');
+						i++;
+						continue;
+					case 'n':
+						sb.Append('\n');
+						i++;
+						continue;
+					case 't':
+						sb.Append('\t');
+						i++;
+						continue;
+					case '\\':
+						sb.Append('\\');
+						i++;
+						continue;
+					}
+				}
+				sb.Append(c);
+			}
 			return sb.ToString();
 		}
 		
