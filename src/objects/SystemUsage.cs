@@ -44,6 +44,8 @@ namespace RALDARA.Utilities.Diagnostic
 			//	just waiting around. (Things like disk
 			//	and network access) 
 
+			if(this_proc == null)
+				this_proc = Process.GetCurrentProcess();
 			TimeSpan cur_usage_total = this_proc.TotalProcessorTime;
 			DateTime cur_usage_total_time = HiResTime.Now;
 			//	OK, this and cur_usage_total may be in different
