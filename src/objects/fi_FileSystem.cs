@@ -380,6 +380,8 @@ namespace RALDARA.Utilities.IO
 			{
 				ErrorLog.append(e.ToString());
 			}
+			if(fstream.Position != location)
+				return -4;
 			
 			//	read byte array
 			try
@@ -500,6 +502,8 @@ namespace RALDARA.Utilities.IO
 				if(_exceptionMode.write_function_exception_mode == FUNCTION_EXCEPTION_MODE.THROW_EXCEPTION)
 					throw e;
 			}
+			if(fstream.Position != location)
+				return -4;
 
 			//	write byte array
 			try
