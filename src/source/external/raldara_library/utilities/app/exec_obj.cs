@@ -106,7 +106,7 @@ namespace RALDARA.Utilities.App
                 _proc.StartInfo.UseShellExecute = true;
             }
 
-            if (AllowStdIORedirect)
+            if (AllowStdIORedirect && !RequestElevatedPriviledges)
             {
                 //disable default UI
                 _proc.StartInfo.UseShellExecute = false;
@@ -154,7 +154,7 @@ namespace RALDARA.Utilities.App
                 _proc.StartInfo.UseShellExecute = true;
             }
 
-            if (AllowStdIORedirect)
+            if (AllowStdIORedirect && !RequestElevatedPriviledges)
             {
                 //disable default UI
                 _proc.StartInfo.UseShellExecute = false;
