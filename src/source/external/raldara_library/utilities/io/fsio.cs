@@ -107,7 +107,7 @@ namespace RALDARA.Utilities.IO
         {
             if (_state == DI_STATE.CLOSED) return -1;
 
-            DirectoryInfo upper = Directory.GetParent(_location);
+            DirectoryInfo upper = new DirectoryInfo(_location).Parent;
 
             if (upper != null && Directory.Exists(upper.FullName))
             {
