@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace RALDARA.Utilities.Types
@@ -25,7 +26,7 @@ namespace RALDARA.Utilities.Types
 
         public static implicit operator ushort(Percentage_2b rhs)
         {
-            ushort lhs = (ushort)(rhs.percent * 100);
+            ushort lhs = (ushort)Math.Round(rhs.percent * 100);
 
             return lhs;
         }
@@ -33,14 +34,14 @@ namespace RALDARA.Utilities.Types
         // IMPLICIT CASTS
         public static implicit operator Percentage_2b(double rhs)
         {
-            Percentage_2b lhs = new Percentage_2b((ushort)(rhs * 100));
+            Percentage_2b lhs = new Percentage_2b((ushort)Math.Round(rhs * 100));
 
             return lhs;
         }
 
         public static implicit operator Percentage_2b(float rhs)
         {
-            Percentage_2b lhs = new Percentage_2b((ushort)(rhs * 100));
+            Percentage_2b lhs = new Percentage_2b((ushort)Math.Round(rhs * 100));
 
             return lhs;
         }
@@ -81,13 +82,13 @@ namespace RALDARA.Utilities.Types
 
         public void WriteStream(BinaryWriter bw)
         {
-            ushort tmp = (ushort)(percent * 100);
+            ushort tmp = (ushort)Math.Round(percent * 100);
             bw.Write(tmp);
         }
 
         public void WriteStreamMSB(BinaryWriter bw)
         {
-            ushort tmp = (ushort)(percent * 100);
+            ushort tmp = (ushort)Math.Round(percent * 100);
             byte[] val = util.toArr(tmp, true);
             bw.Write(val);
         }
