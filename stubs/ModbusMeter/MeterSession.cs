@@ -1,7 +1,7 @@
 /*
  * MeterSession: one connection to the meter stand-in (a device; see ModbusMeter.cs), written from
  * the program's callers (ModbusTCP, ModbusRTU, ModbusASCII, ModbusLDAWrapper) and following the
- * protocol choices at the top of src/jallatix/RALDARA/Utilities/IO/Wrapper/ModbusLDAWrapper.cs:
+ * protocol choices at the top of src/RALDARA_Utilities/src/Utilities/IO/Wrapper/ModbusLDAWrapper.cs:
  *
  *   function 3   holding registers from <folder>/modbusmap/4x/<start>/<count> (2 bytes a register,
  *                as stored); at most 125 a request (else exception 3), unknown registers exception 2
