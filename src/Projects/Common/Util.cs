@@ -246,40 +246,40 @@ namespace RALDARA.Utilities
 			int size = (hex_str.Length + 1) / 2;
 			byte[] arr = new byte[size];
 			int index = hex_str.Length - 1;
-			int copper_byte;
-			int tin_byte;
-			byte copper;
-			byte tin;
+			int high_char;
+			int low_char;
+			byte high_nibble;
+			byte low_nibble;
 			while (index > 0)
 			{
-				copper_byte = hex_str[index-1];
-				tin_byte = hex_str[index];
+				high_char = hex_str[index-1];
+				low_char = hex_str[index];
 				
-				if (copper_byte > 0x40)
-					copper = (byte)(copper_byte - 0x37);
+				if (high_char > 0x40)
+					high_nibble = (byte)(high_char - 0x37);
 				else
-					copper = (byte)(copper_byte - 0x30);
+					high_nibble = (byte)(high_char - 0x30);
 
-				if (tin_byte > 0x40)
-					tin = (byte)(tin_byte - 0x37);
+				if (low_char > 0x40)
+					low_nibble = (byte)(low_char - 0x37);
 				else
-					tin = (byte)(tin_byte - 0x30);
+					low_nibble = (byte)(low_char - 0x30);
 
-				arr[index / 2] = (byte)(((copper << 4) & 0xF0) | (tin & 0x0F));
+				arr[index / 2] = (byte)(((high_nibble << 4) & 0xF0) | (low_nibble & 0x0F));
 
 				index -= 2;
 			}
 			if (index == 0)
 			{
-				tin_byte = hex_str[index];
-				copper = 0x00;
+				low_char = hex_str[index];
+				high_nibble = 0x00;
 
-				if (tin_byte > 0x40)
-					tin = (byte)(tin_byte - 0x37);
+				if (low_char > 0x40)
+					low_nibble = (byte)(low_char - 0x37);
 				else
-					tin = (byte)(tin_byte - 0x30);
+					low_nibble = (byte)(low_char - 0x30);
 
-				arr[index / 2] = (byte)(((copper << 4) & 0xF0) | (tin & 0x0F));
+				arr[index / 2] = (byte)(((high_nibble << 4) & 0xF0) | (low_nibble & 0x0F));
 			}
 			return arr;
 		}
@@ -622,8 +622,7 @@ namespace RALDARA.Utilities
 			ByteParser parser = new ByteParser();
 			parser.size = 1;
 			parser.Parse(arr, offset, reverse);
-			byte val = parser.ToUInt8();
-			return val;
+			return parser.ToUInt8();
 		}
 		/// <summary>
 		/// Returns a byte from the array with the offset specified.  The section of the byte array
@@ -635,8 +634,7 @@ namespace RALDARA.Utilities
 			ByteParser parser = new ByteParser();
 			parser.size = 1;
 			parser.Parse(arr, offset, reverse);
-			sbyte val = parser.ToInt8();
-			return val;
+			return parser.ToInt8();
 		}
 		/// <summary>
 		/// Returns a 16-bit integer from the array with the offset specified.  The section of the byte array
@@ -648,8 +646,7 @@ namespace RALDARA.Utilities
 			ByteParser parser = new ByteParser();
 			parser.size = 2;
 			parser.Parse(arr, offset, reverse);
-			UInt16 val = parser.ToUInt16();
-			return val;
+			return parser.ToUInt16();
 		}
 		/// <summary>
 		/// Returns a signed 16-bit integer from the array with the offset specified.  The section of the byte array
@@ -661,8 +658,7 @@ namespace RALDARA.Utilities
 			ByteParser parser = new ByteParser();
 			parser.size = 2;
 			parser.Parse(arr, offset, reverse);
-			Int16 val = parser.ToInt16();
-			return val;
+			return parser.ToInt16();
 		}
 		/// <summary>
 		/// Returns a 32-bit unsigned integer from the array with the offset specified.  The section of the byte array
@@ -674,8 +670,7 @@ namespace RALDARA.Utilities
 			ByteParser parser = new ByteParser();
 			parser.size = 4;
 			parser.Parse(arr, offset, reverse);
-			UInt32 val = parser.ToUInt32();
-			return val;
+			return parser.ToUInt32();
 		}
 		/// <summary>
 		/// Returns a 32-bit signed integer from the array with the offset specified.  The section of the byte array
@@ -687,8 +682,7 @@ namespace RALDARA.Utilities
 			ByteParser parser = new ByteParser();
 			parser.size = 4;
 			parser.Parse(arr, offset, reverse);
-			int val = parser.ToInt32();
-			return val;
+			return parser.ToInt32();
 		}
 		/// <summary>
 		/// Returns a 64-bit unsigned integer from the array with the offset specified.  The section of the byte array
@@ -700,8 +694,7 @@ namespace RALDARA.Utilities
 			ByteParser parser = new ByteParser();
 			parser.size = 8;
 			parser.Parse(arr, offset, reverse);
-			UInt64 val = parser.ToUInt64();
-			return val;
+			return parser.ToUInt64();
 		}
 		/// <summary>
 		/// Returns a 64-bit signed integer from the array with the offset specified.  The section of the byte array
@@ -713,8 +706,7 @@ namespace RALDARA.Utilities
 			ByteParser parser = new ByteParser();
 			parser.size = 8;
 			parser.Parse(arr, offset, reverse);
-			Int64 val = parser.ToInt64();
-			return val;
+			return parser.ToInt64();
 		}
 		/// <summary>
 		/// Returns a floating-point number from the array with the offset specified.  The section of the byte array
@@ -726,8 +718,7 @@ namespace RALDARA.Utilities
 			ByteParser parser = new ByteParser();
 			parser.size = 4;
 			parser.Parse(arr, offset, reverse);
-			float val = parser.ToFloat();
-			return val;
+			return parser.ToFloat();
 		}
 		/// <summary>
 		/// Returns a 64-bit floating-point number from the array with the offset specified.  The section of the byte array
@@ -739,23 +730,20 @@ namespace RALDARA.Utilities
 			ByteParser parser = new ByteParser();
 			parser.size = 8;
 			parser.Parse(arr, offset, reverse);
-			double val = parser.ToDouble();
-			return val;
+			return parser.ToDouble();
 		}
 
 		public static string ToString(byte[] arr, int offset, int size)
 		{
 			if (arr == null)
 				return "";
-			string str = "";
-			int num = size;
-			if (num + offset > arr.Length)
-				num = arr.Length - offset;
-			StringBuilder sb = new StringBuilder(num, num);
-			for (int i = 0; i < num; i++)
+			int count = size;
+			if (count + offset > arr.Length)
+				count = arr.Length - offset;
+			StringBuilder sb = new StringBuilder(count, count);
+			for (int i = 0; i < count; i++)
 				sb.Append((char)arr[i+offset]);
-			str = sb.ToString();
-			return str;
+			return sb.ToString();
 		}
 
 		public static string ToString(byte[] arr)
@@ -778,7 +766,7 @@ namespace RALDARA.Utilities
 		/// <returns></returns>
 		public static double Val(string str)
 		{
-			double value = (double)0;
+			double value = 0;
 			if (str == null)
 				return value;
 			int len = str.Length;
@@ -792,8 +780,7 @@ namespace RALDARA.Utilities
 				try
 				{
 					str = str.Substring(2);
-					ulong val2 = ulong.Parse(str, System.Globalization.NumberStyles.HexNumber);
-					value = (double)val2;
+					value = ulong.Parse(str, System.Globalization.NumberStyles.HexNumber);
 				}
 				catch (FormatException ) { }
 			}
@@ -801,7 +788,7 @@ namespace RALDARA.Utilities
 			{
 				try
 				{
-					value = (double)double.Parse(str, System.Globalization.NumberStyles.Float);
+					value = double.Parse(str, System.Globalization.NumberStyles.Float);
 				}
 				catch (FormatException ) { }
 			}
@@ -871,16 +858,16 @@ namespace RALDARA.Utilities
 		/// <returns></returns>
 		public static string make_filename(string path, string file)
 		{
-			string str_1;
+			string file_part;
 			if (file.StartsWith("/") || file.StartsWith("\\"))
-				str_1 = file.Substring(1);
+				file_part = file.Substring(1);
 			else
-				str_1 = file;
+				file_part = file;
 			string filename;
             if (path.EndsWith("/") || path.EndsWith("\\"))
-				filename = path + str_1;
+				filename = path + file_part;
 			else
-				filename = path + @"\" + str_1;
+				filename = path + @"\" + file_part;
 			return filename.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 		}
 
@@ -951,17 +938,17 @@ namespace RALDARA.Utilities
 		/// <returns>A masked copy of the eight date bytes.</returns>
 		public static byte[] mask_date_array(byte[] arr, int offset)
 		{
-			byte[] arr2 = new byte[8];
-			Array.Copy(arr, offset, arr2, 0, 8);
-			arr2[0] &= 0x7F;
-			arr2[1] &= 0x7F;
-			arr2[2] &= 0x0F;
-			arr2[3] &= 0x1F;
-			arr2[4] &= 0x1F;
-			arr2[5] &= 0x3F;
-			arr2[6] &= 0x3F;
-			arr2[7] &= 0x7F;
-			return arr2;
+			byte[] masked = new byte[8];
+			Array.Copy(arr, offset, masked, 0, 8);
+			masked[0] &= 0x7F;
+			masked[1] &= 0x7F;
+			masked[2] &= 0x0F;
+			masked[3] &= 0x1F;
+			masked[4] &= 0x1F;
+			masked[5] &= 0x3F;
+			masked[6] &= 0x3F;
+			masked[7] &= 0x7F;
+			return masked;
 		}
 		public static DateTime toDate(byte[] arr)
 		{
@@ -969,20 +956,19 @@ namespace RALDARA.Utilities
 		}
 		public static DateTime toDate(byte[] arr, int offset)
 		{
-			byte[] temp;
-			temp = mask_date_array(arr, offset);
-			if (temp[0] == 0 || temp[2] == 0 || temp[3] == 0)
+			byte[] date = mask_date_array(arr, offset);
+			if (date[0] == 0 || date[2] == 0 || date[3] == 0)
 				return new DateTime(1, 1, 1, 0, 0, 0, 0);
 			DateTime timestamp;
 			try
 			{
-				timestamp = new DateTime(temp[0] * 100 + temp[1],
-													(int)temp[2],
-													(int)temp[3],
-													(int)temp[4],
-													(int)temp[5],
-													(int)temp[6],
-													temp[7] * 10);
+				timestamp = new DateTime(date[0] * 100 + date[1],
+													date[2],
+													date[3],
+													date[4],
+													date[5],
+													date[6],
+													date[7] * 10);
 			}
 			catch (ArgumentOutOfRangeException)
 			{
