@@ -93,13 +93,13 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
             if (dsize <= 0)
                 return -5; // invalid value
 
-            byte[] dry_ice = new byte[dsize];
-            Array.Copy(record_arr, 40, dry_ice, 0, dsize);
+            byte[] item_data = new byte[dsize];
+            Array.Copy(record_arr, 40, item_data, 0, dsize);
 
             items = _rec_desc.items;
             int d_pos = 0;
             for (int i = 0; i < items.Length; i++)
-            { items[i].Parse(dry_ice, d_pos, true); d_pos += (int)items[i].size; }
+            { items[i].Parse(item_data, d_pos, true); d_pos += (int)items[i].size; }
 
             if (RALDARA.LogRetrieval.Utilities.Settings.auto_store_binary)
                 _export_record_arr();
@@ -127,10 +127,10 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 
             // round up if necessary
             bytes_total = (uint)_rec_desc.record_size - 8;
-            int nummy = (int)util.round_to_power(bytes_total, 2);
-            int addy = nummy - (int)bytes_total;
-            bytesWritten = arr.write(new byte[addy], addy);
-            bytes_total += (uint)addy;
+            int rounded_size = (int)util.round_to_power(bytes_total, 2);
+            int pad_length = rounded_size - (int)bytes_total;
+            bytesWritten = arr.write(new byte[pad_length], pad_length);
+            bytes_total += (uint)pad_length;
 
             return (int)bytes_total;
         }
@@ -246,8 +246,8 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
             for (int i = 0; i < items.Length; i++)
             {
                 _out.write(", ");
-                ProgrammableSettings.ps_ItemLogTemplate.LogItem obj = GLOBALS.device.ps.get_item_log(_rec_desc.log_type).items[i];
-                string header = obj.line + ":" + obj.point + " [" + obj.ftype + "/" + obj.size + "byte]";
+                ProgrammableSettings.ps_ItemLogTemplate.LogItem item = GLOBALS.device.ps.get_item_log(_rec_desc.log_type).items[i];
+                string header = item.line + ":" + item.point + " [" + item.ftype + "/" + item.size + "byte]";
                 _out.write(header);
             }
             _out.write("\r\n");

@@ -139,13 +139,13 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 
         protected int export_NBL_LOG_RECORD(FileInterface arr)
         {
-            uint test = (uint)(record_arr.Length - 8);
-            arr.write(util.subarr(record_arr, 8), (int)(test));
-            int rnd_to_2 = (int)util.round_to_power(test, 2);
-            int pad_length = (rnd_to_2 - (int)test);
-            arr.write(new byte[pad_length], (int)(pad_length));
-            test += (uint)(pad_length);
-            return (int)test;
+            uint data_size = (uint)(record_arr.Length - 8);
+            arr.write(util.subarr(record_arr, 8), (int)(data_size));
+            int rnd_to_2 = (int)util.round_to_power(data_size, 2);
+            int pad_length = (rnd_to_2 - (int)data_size);
+            arr.write(new byte[pad_length], pad_length);
+            data_size += (uint)(pad_length);
+            return (int)data_size;
         }
         protected int export_NBL_LOG_RECORD_DET(FileInterface arr)
         {
@@ -295,8 +295,8 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
             for (int i = 0; i < items.Length; i++)
             {
                 _out.write(", ");
-                ProgrammableSettings.ps_ItemLogTemplate.LogItem temp = GLOBALS.device.ps.get_item_log(this._rec_desc.log_type).items[i];
-                string disp_str = temp.line + ":" + temp.point + " [" + temp.ftype + "/" + temp.size + "byte]";
+                ProgrammableSettings.ps_ItemLogTemplate.LogItem item = GLOBALS.device.ps.get_item_log(this._rec_desc.log_type).items[i];
+                string disp_str = item.line + ":" + item.point + " [" + item.ftype + "/" + item.size + "byte]";
                 _out.write(disp_str);
             }
             _out.write("\r\n");

@@ -89,7 +89,6 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
           _out.write("--------------------------------------------\r\n");
           _out.write(string.Format("PQ Record, , {0:d}\r\n", record_number));
           string t = timestamp.ToString("yyyy/MM/dd HH:mm:ss.ffffff");
-           int	tms = timestamp.Millisecond;
           _out.write(string.Format(" , Timestamp, {0}\r\n", t));
           _out.write(string.Format(" , Record Version, {0:d}.{1:d}\r\n", record_version[0], record_version[1]));
           _out.write(string.Format(" , Contiguous, {0:d}\r\n", contiguous));
@@ -104,7 +103,6 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
         {
           _out.write(string.Format(" , {0:d}, ", record_number));
           string t = timestamp.ToString("yyyy/MM/dd HH:mm:ss.ffffff");
-          int tms = timestamp.Millisecond;
           _out.write(string.Format("{0}, ", t));
           _out.write(string.Format("{0:d}.{1:d}, ", record_version[0], record_version[1]));
           _out.write(string.Format("{0:d}, ", contiguous));
@@ -210,8 +208,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
           System.Array.Copy(arr, 4, reserved_1, 0, 12);
         else if (transient_record_version >= 4)
         {
-          ushort temp = (ushort)((transient_record_version));
-          if (temp > 4)
+          if (transient_record_version > 4)
             timestamp = RALDARA.Utilities.util.toDateuS(arr, 4);
           else
             timestamp = RALDARA.Utilities.util.toDateMS(arr, 4);
@@ -227,14 +224,14 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 
         for (int i = 0; i < 3; i++)
         {
-          int		i2 = i*2;
-          max_transient_pos_pk_sam_index[i]	    = RALDARA.Utilities.util.ToUInt16( arr, 26 + i2, is_msb);
-          max_transient_neg_pk_sam_index[i]	    = RALDARA.Utilities.util.ToUInt16( arr, 32 + i2, is_msb);
+          int		word_offset = i*2;
+          max_transient_pos_pk_sam_index[i]	    = RALDARA.Utilities.util.ToUInt16( arr, 26 + word_offset, is_msb);
+          max_transient_neg_pk_sam_index[i]	    = RALDARA.Utilities.util.ToUInt16( arr, 32 + word_offset, is_msb);
 
-          max_transient_pos_pk_sam_value[i]	    = RALDARA.Utilities.util.ToInt16( arr, 38 + i2, is_msb);
-          max_transient_neg_pk_sam_value[i]	    = RALDARA.Utilities.util.ToInt16( arr, 44 + i2, is_msb);
-          max_transient_pos_pk_sam_durat[i]	    = RALDARA.Utilities.util.ToUInt16( arr, 50 + i2, is_msb);
-          max_transient_neg_pk_sam_durat[i]	    = RALDARA.Utilities.util.ToUInt16( arr, 56 + i2, is_msb);
+          max_transient_pos_pk_sam_value[i]	    = RALDARA.Utilities.util.ToInt16( arr, 38 + word_offset, is_msb);
+          max_transient_neg_pk_sam_value[i]	    = RALDARA.Utilities.util.ToInt16( arr, 44 + word_offset, is_msb);
+          max_transient_pos_pk_sam_durat[i]	    = RALDARA.Utilities.util.ToUInt16( arr, 50 + word_offset, is_msb);
+          max_transient_neg_pk_sam_durat[i]	    = RALDARA.Utilities.util.ToUInt16( arr, 56 + word_offset, is_msb);
         }
 
         frame_update_timestamp_word_4		      = RALDARA.Utilities.util.ToUInt16(arr, 62, is_msb);
@@ -411,8 +408,8 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
         {
           if (record_len >= num_samples + offset_waveform_samples)
           {
-            byte[] samples = RALDARA.Utilities.util.subarr (record_arr, (int)num_samples, (int)offset_waveform_samples);
-            int num_sample_blocks = (int)(num_channels * num_blocks);
+            byte[] samples = RALDARA.Utilities.util.subarr (record_arr, num_samples, (int)offset_waveform_samples);
+            int num_sample_blocks = num_channels * num_blocks;
             sample_blocks = new Wave_RecordObj.Nex15_WaveCapStruct_sample[num_sample_blocks];
             //Read in & resample the samples
             for (int x = 0; x < num_sample_blocks; x++)

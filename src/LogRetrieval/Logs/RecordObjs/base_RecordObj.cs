@@ -65,8 +65,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 
 		public virtual int export(FileInterface arr, EXPORT_FORMAT format)
 		{
-			EXPORT_FORMAT choice = format;
-			switch (choice)
+			switch (format)
 			{
 				case EXPORT_FORMAT.NBL_LOG_RECORD:
 					return arr.write(util.subarr(this.record_arr, 8, (int)this._rec_desc.record_size - 8), (int)this._rec_desc.record_size - 8);

@@ -607,21 +607,21 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			}
 
 			private void init() {
-				Double temp = 0.012363048;     //Current
-				Double temp2 = 0.003090762;    //Current
+				Double logical_current_factor = 0.012363048;     //Current
+				Double physical_current_factor = 0.003090762;    //Current
 
-				if (GLOBALS.device.meterid.HardwareOptionsAvailable() && (GLOBALS.device.meterid.hardware_options[6] == 1))
+				if (GLOBALS.device.meterid.HardwareOptionsAvailable() && (GLOBALS.device.meterid.hardware_options[(int)MeterId_File.HARDWARE_OPTIONS_BYTE_OFFSET.CURRENT_RANGE] == 1))
 				{
-					temp = 0.001980812;
-					temp2 = 0.000495203;
+					logical_current_factor = 0.001980812;
+					physical_current_factor = 0.000495203;
 				}
 
 				for (int i = 0; i < 7; i++) logical_raw_sample_factor[i] = 0.098401062;   //Voltage
 				logical_raw_sample_factor[7] = 0.196802124;                               //Voltage Residual
-				logical_raw_sample_factor[8] = temp;                                      //Current Residual
+				logical_raw_sample_factor[8] = logical_current_factor;                                      //Current Residual
 
 				for (int i = 0; i < 5; i++) physical_raw_sample_factor[i] = 0.049200531;  //Voltage
-				for (int i = 5; i < 9; i++) physical_raw_sample_factor[i] = temp2;        //Current
+				for (int i = 5; i < 9; i++) physical_raw_sample_factor[i] = physical_current_factor;        //Current
 
 				for (int i = 0; i < 3; i++) peak_of_transient_factor[i] = 14.0625;
 				for (int i = 0; i < 3; i++) waveform_transient_combine_factor[i] = 0.098401062;
@@ -998,11 +998,11 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 				}
 
 				NblDocument.NBL_Waveform_Trigger wav = new NblDocument.NBL_Waveform_Trigger( fs );
-				byte[] arr2 = new byte[0x400]; //1kb
-				MemoryStream ms = new MemoryStream(arr2);
+				byte[] buffer = new byte[0x400]; //1kb
+				MemoryStream ms = new MemoryStream(buffer);
 				BinaryWriter writer = new BinaryWriter(ms);
 				wav.WriteStreamMSB( writer );
-				_out.write(arr2, arr2.Length );
+				_out.write(buffer, buffer.Length );
 				return 1;
 			}
 			
@@ -1204,55 +1204,54 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			// are all the sample blocks sequential?
 			for( int j = 0; j < num_chans; j ++ ) {
 				uint ttc;
-				uint valid_temp = fs.sample_blocks[ j * num_sample_blocks_per_channel].dsp_time_counter;
+				uint prev_ttc = fs.sample_blocks[ j * num_sample_blocks_per_channel].dsp_time_counter;
 
 				for ( int i = 1; i < num_sample_blocks_per_channel; i++ ) {
 					ttc = fs.sample_blocks[j * num_sample_blocks_per_channel + i].dsp_time_counter;
-					if ( ttc != valid_temp + 1 ) {
-						_out.write( string.Format( " , Sample TTC Non-sequential: {0:d}:{1:d}, {2:d}->{3:d}\r\n", j, i, valid_temp, ttc ) );
+					if ( ttc != prev_ttc + 1 ) {
+						_out.write( string.Format( " , Sample TTC Non-sequential: {0:d}:{1:d}, {2:d}->{3:d}\r\n", j, i, prev_ttc, ttc ) );
 						errors ++;
 					}
-					valid_temp = ttc;
+					prev_ttc = ttc;
 				}
 			}
 
 			// are all the rms blocks sequential?
-			uint ttc2;
-			uint valid_temp2 = fs.rms_blocks[0].dsp_time_counter;
+			uint rms_ttc;
+			uint prev_rms_ttc = fs.rms_blocks[0].dsp_time_counter;
 
 			for (	int i = 1; i < num_rms_blocks; i++ ) {
-				ttc2 = fs.rms_blocks[ i].dsp_time_counter;
-				if( ( ( ttc2 >= NEX15_WAVE_VALID_RMS_TTC_LOCALITY )|| ( valid_temp2 < uint.MaxValue-NEX15_WAVE_VALID_RMS_TTC_LOCALITY)) ){
-					if ( ttc2 == valid_temp2 ) {
-						_out.write( string.Format( " , RMS TTC are equal: {0:d}, {1:d}->{2:d}\r\n", i, valid_temp2, ttc2 ) );
+				rms_ttc = fs.rms_blocks[ i].dsp_time_counter;
+				if( ( ( rms_ttc >= NEX15_WAVE_VALID_RMS_TTC_LOCALITY )|| ( prev_rms_ttc < uint.MaxValue-NEX15_WAVE_VALID_RMS_TTC_LOCALITY)) ){
+					if ( rms_ttc == prev_rms_ttc ) {
+						_out.write( string.Format( " , RMS TTC are equal: {0:d}, {1:d}->{2:d}\r\n", i, prev_rms_ttc, rms_ttc ) );
 						errors ++;
 					}
-					else if ( ttc2 < valid_temp2) {
-						_out.write( string.Format( " , RMS TTC before previous (non-local): {0:d}, {1:d}->{2:d}\r\n", i, valid_temp2, ttc2 ) );
+					else if ( rms_ttc < prev_rms_ttc) {
+						_out.write( string.Format( " , RMS TTC before previous (non-local): {0:d}, {1:d}->{2:d}\r\n", i, prev_rms_ttc, rms_ttc ) );
 						errors ++;
 					}
-					else if ( ttc2 > ( valid_temp2 + NEX15_WAVE_VALID_RMS_TTC_LOCALITY ) ) {
-						_out.write( string.Format( " , RMS TTC after previous (non-local): {0:d}, {1:d}->{2:d}\r\n", i, valid_temp2, ttc2 ) );
+					else if ( rms_ttc > ( prev_rms_ttc + NEX15_WAVE_VALID_RMS_TTC_LOCALITY ) ) {
+						_out.write( string.Format( " , RMS TTC after previous (non-local): {0:d}, {1:d}->{2:d}\r\n", i, prev_rms_ttc, rms_ttc ) );
 						errors ++;
 					}
 				}
-				valid_temp2 = ttc2;
+				prev_rms_ttc = rms_ttc;
 			}
 
 			// are all the timestamps within (n - 1, n + 1) of previous block times?
-			DateTime timestamp2;
-			DateTime last_timestamp2 = fs.rms_blocks[0].timestamp;
-			DateTime blah = fs.rms_blocks[0].timestamp;
+			DateTime rms_timestamp;
+			DateTime last_rms_timestamp = fs.rms_blocks[0].timestamp;
 			int drifted = 0;
-			_out.write( string.Format( " , Timestamp Start: i:{0:d}[ttc:{1:d}], {2}\r\n", 0, fs.rms_blocks[0].dsp_time_counter, blah.ToString() ) );
+			_out.write( string.Format( " , Timestamp Start: i:{0:d}[ttc:{1:d}], {2}\r\n", 0, fs.rms_blocks[0].dsp_time_counter, fs.rms_blocks[0].timestamp.ToString() ) );
 			for ( int i = 1; i < num_rms_blocks; i++ ) {
-				timestamp2 = fs.rms_blocks[i].timestamp;
+				rms_timestamp = fs.rms_blocks[i].timestamp;
 				string status;
-				if ( last_timestamp2 >= timestamp2 ) {
+				if ( last_rms_timestamp >= rms_timestamp ) {
 					status = "Timestamp out of order";
 					errors ++;
 				}
-				else if(( ( last_timestamp2.AddMilliseconds(5)) == timestamp2) || ( (last_timestamp2.AddMilliseconds(10) == timestamp2 ))) {
+				else if(( ( last_rms_timestamp.AddMilliseconds(5)) == rms_timestamp) || ( (last_rms_timestamp.AddMilliseconds(10) == rms_timestamp ))) {
 					status = "Timestamp: OK";
 				}
 				else {
@@ -1260,13 +1259,13 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 					errors ++;
 				}
 
-				_out.write( string.Format ( " , {0}: i:{1:d}[ttc:{2:d}], {3}\r\n", status, i, fs.rms_blocks[i].dsp_time_counter, timestamp2.ToString() ) );
-				last_timestamp2 = timestamp2;
+				_out.write( string.Format ( " , {0}: i:{1:d}[ttc:{2:d}], {3}\r\n", status, i, fs.rms_blocks[i].dsp_time_counter, rms_timestamp.ToString() ) );
+				last_rms_timestamp = rms_timestamp;
 				drifted--;
 			}
 		
 			DateTime startdate = fs.rms_blocks[0].timestamp;
-			last_timestamp2 = fs.rms_blocks[num_rms_blocks-1].timestamp;
+			last_rms_timestamp = fs.rms_blocks[num_rms_blocks-1].timestamp;
 
 			//get the reference frequency
 			double refFreq = fs.header.dsp_basic_param.reference_freq.ToDouble();
@@ -1274,7 +1273,7 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs {
 			double expectedms = 1000.0 / ( refFreq * 2);
 			DateTime lastDate = startdate;
 
-			TimeSpan diff = last_timestamp2 - lastDate;
+			TimeSpan diff = last_rms_timestamp - lastDate;
 			diff = diff.Add( new TimeSpan( 0, 0, 0, 0, 10 ) );
 			_out.write( string.Format( " , Total capture time:,  {0:d} ms\r\n", (int)diff.TotalMilliseconds ) );
 			_out.write( string.Format( " , Expected capture time ({0,02:f}hz):,  {1:d} ms\r\n", refFreq, (int)(expectedms*num_rms_blocks ))  );
