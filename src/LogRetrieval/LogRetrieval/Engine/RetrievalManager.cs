@@ -378,21 +378,20 @@ namespace RALDARA.LogRetrieval.Utilities
                 rtn = em.open();
                 int num_rec = 0;
                 int file_count = 0;
-                uint cur_rec = 0;
+                uint start_rec = 0;
                 MasterNBLlist mnbl_list = new MasterNBLlist(Settings.cur_local_path, logtype);
                 //
 
-                LogInterface li2 = GLOBALS.device.logs[logtype];
-                uint cur_rec2 = 0;
+                uint cur_rec = 0;
                 uint i = old_ext_index;
                 uint end = (new_ext_index + 1) % max_ext_index;
                 //
-                cur_rec = i;
+                start_rec = i;
                 {
-                    String entry_string = "Start: " + cur_rec;
+                    String entry_string = "Start: " + start_rec;
                     mnbl_list.AddEntry(em.nbl.filename, logtype, entry_string);
                 }
-                if(li2.begin_retrieval() < 0)
+                if(li.begin_retrieval() < 0)
                 {
                     Log.append("  <color=FFFF0000>Unable to begin log retrieval for " + logtype.ToString() + ".<color=FF000000>");
                     ReportStatus("Unable to begin log retrieval for " + logtype.ToString() + ".");
@@ -405,32 +404,32 @@ namespace RALDARA.LogRetrieval.Utilities
                 ReturnStatus.log[logtype].fields.EndRecord = end;
                 //
                 Log.print("  Record ##########:######## |[YYYY/MM/DD HH:MM:SS.FF]");
-                while (cur_rec2 < records)
+                while (cur_rec < records)
                 {
                     if (_abort == true)
                     {
                         em.close();
-                        li2.end_retrieval();
+                        li.end_retrieval();
                         return _abort_exit();
                     }
                     //
                     base_RecordObj ro;
-                    rtn = li2.retrieve_record_e(out ro, (int)i);
+                    rtn = li.retrieve_record_e(out ro, (int)i);
                     ReturnStatus.log[logtype].fields.NumRecords += 1;
                     if (rtn > 0)
                     {
                         if (records < Settings.max_records_stored)
                             records_retrieved.Add(ro);
                         //
-                        float per = ((float)cur_rec2 / (float)records);
+                        float per = ((float)cur_rec / (float)records);
                         Log.update("  Record " + String.Format("{0,8:X}", i) + ":" + String.Format("{0,8:X}", ro.record_num) + " | [" + ro.timestamp.ToString("yyyy/MM/dd HH:mm:ss.ff") + "]<color=FF0000FF><bar width=100,value=" + per.ToString("0.00") + ">");
                         //
                         if ((Settings.max_records_per_nbl[(int)logtype] > 0) && (num_rec >= Settings.max_records_per_nbl[(int)logtype]))
                         {
-                            ReturnStatus.log[logtype].fields.EndRecord = (cur_rec + cur_rec2) % max_ext_index;
+                            ReturnStatus.log[logtype].fields.EndRecord = (start_rec + cur_rec) % max_ext_index;
                             //
                             String nbl_filename = em.reopen_NBL(file_count);
-                            ReturnStatus.log[logtype].fields.StartRecord = (cur_rec + cur_rec2 + 1) % max_ext_index;
+                            ReturnStatus.log[logtype].fields.StartRecord = (start_rec + cur_rec + 1) % max_ext_index;
                             {
                                 String entry_string = "Start: " + ReturnStatus.log[logtype].fields.StartRecord;
                                 mnbl_list.AddEntry(nbl_filename, logtype, entry_string);
@@ -447,25 +446,25 @@ namespace RALDARA.LogRetrieval.Utilities
                             ReturnStatus.log[logtype].fields.NumRecords_Error += 1;
                         num_rec++;
                         //
-                        _update_currents(logtype, (int)cur_rec2, (int)records);
+                        _update_currents(logtype, (int)cur_rec, (int)records);
                     }
                     else
                     {
                         ReturnStatus.log[logtype].fields.NumRecords_Error += 1;
-                        float per = ((float)cur_rec2 / (float)records);
+                        float per = ((float)cur_rec / (float)records);
                         Log.update("  <color=FFFF0000>Error " + String.Format("{0,8:X}", i) + ":" + String.Format("{0,8:X}", ro.record_num) + " | [" + ro.timestamp.ToString("yyyy/MM/dd HH:mm:ss.ff") + "]<color=FFFF0000><bar width=100,value=" + per.ToString("0.00") + ">");
                         ErrorLog.append("  Error in " + logtype.ToString() + " record " + i.ToString("X8") + ":" + ro.record_num.ToString("X8") + " | [" + ro.timestamp.ToString("yyyy/MM/dd HH:mm:ss.ff") + "].  Record not exported.");
                         ReportStatus("Error [" + (ERROR_CODES)rtn + "] in " + logtype.ToString() + " record.  Record not exported.");
                         if (rtn == -1000)
                             return rtn;
                     }
-                    cur_rec2++;
+                    cur_rec++;
                     i = (i + 1) % max_ext_index;
                 }
                 //
                 {
                     Log.update("  " + records + " records parsed.", true);
-                    li2.retrieved_records = records_retrieved;
+                    li.retrieved_records = records_retrieved;
                     rtn = em.close();
                     //
                     ReturnStatus.log[logtype].fields.RetrievalTime = DateTime.Now - ReturnStatus.log[logtype].fields.StartTime;
@@ -486,7 +485,7 @@ namespace RALDARA.LogRetrieval.Utilities
                         ReturnStatus.log[logtype].fields.Message = "No records parsed.";
                     }
 
-                    if (li2.end_retrieval() < 0)
+                    if (li.end_retrieval() < 0)
                     {
                         Log.append("  <color=FFFF0000>Unable to end log retrieval for " + logtype.ToString() + ".<color=FF000000>");
                         ReportStatus("Unable to end log retrieval for " + logtype.ToString() + ".");
@@ -808,12 +807,10 @@ namespace RALDARA.LogRetrieval.Utilities
 
         public static String get_meter_root_folder(String root_folder)
         {
-            String meter_root_dir = "";
-            String serial_number = GLOBALS.device.ps.meter_id.meter_designation;
-            String prog_settings = GLOBALS.device.meterid.serial_number;
+            String designation = GLOBALS.device.ps.meter_id.meter_designation;
+            String serial_number = GLOBALS.device.meterid.serial_number;
             
-            meter_root_dir = util.make_filename(root_folder, serial_number + "_" + prog_settings);
-            return meter_root_dir;
+            return util.make_filename(root_folder, designation + "_" + serial_number);
         }
     }
 }
