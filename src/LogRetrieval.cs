@@ -193,11 +193,11 @@ namespace RALDARA.LogRetrieval
             }
             int lstatus = _export_log_end();
 
-            DirectoryInterface di2 = new di_FileSystem();
-            di2.location = this.di.location;
-            di2.open();
-            di2.move_up();
-            FileInterface fi_out = di2.query_fi();
+            DirectoryInterface parent_di = new di_FileSystem();
+            parent_di.location = this.di.location;
+            parent_di.open();
+            parent_di.move_up();
+            FileInterface fi_out = parent_di.query_fi();
             fi.close();
             fi.mode = FI_OPEN_MODE.READ_ONLY;
             lstatus = fi.open();
@@ -335,7 +335,7 @@ namespace RALDARA.LogRetrieval
             _output.write(util.toArr(pos_start + 1), 4, (0x008 + 0x014 + 0x004));
             _output.write(util.toArr((pos_end + 1) - 1), 4, (0x008 + 0x014 + 0x008));
             _output.seek(pos_end);
-            return (int)ErrorLog.report(ERROR_CODES.SUCCESS);
+            return ErrorLog.report(ERROR_CODES.SUCCESS);
         }
         protected int _export_NBL_HEADER()
         {
@@ -401,7 +401,7 @@ namespace RALDARA.LogRetrieval
             for (int x = 0; x < 4; x++)
                 _output.write(util.toArr(GLOBALS.device.installed_board_status.board_info[x+3].hardware_id), 4);
             _output.write(new byte[144], 144);
-            return (int)ErrorLog.report(ERROR_CODES.SUCCESS);
+            return ErrorLog.report(ERROR_CODES.SUCCESS);
         }
         protected int _export_log_header()
         {
@@ -474,7 +474,7 @@ namespace RALDARA.LogRetrieval
                 default: log.header.export(_output, EXPORT_FORMAT.NBL_LOG_HEADER); break;
             }
             log.header.record_size = old_rec_size;
-            return (int)ErrorLog.report(ERROR_CODES.SUCCESS);
+            return ErrorLog.report(ERROR_CODES.SUCCESS);
         }
         protected int _export_log_end()
         {
@@ -651,7 +651,7 @@ namespace RALDARA.LogRetrieval
             {
                 const int bits_fraction = 16;
                 int res = 0;
-                float sqrd = (float)Math.Pow((double)val, 2);
+                float sqrd = (float)Math.Pow(val, 2);
                 res = F_To_I(sqrd, bits_fraction);
                 return res;
             }
@@ -661,8 +661,8 @@ namespace RALDARA.LogRetrieval
                 int res = 0;
                 int i = (int)val;
                 float f = val - i;
-                int j = (int)(f * (float)Math.Pow((double)2, bits_fraction));
-                j &= (int)Math.Pow((double)2, bits_fraction) - 1;
+                int j = (int)(f * (float)Math.Pow(2, bits_fraction));
+                j &= (int)Math.Pow(2, bits_fraction) - 1;
                 res = ((i << bits_fraction) | j);
                 return res;
             }
@@ -765,8 +765,7 @@ namespace RALDARA.LogRetrieval
                 rms_gain_factors = new short[11];
                 this.samples_filename = @".\logs\" + LOG_TYPES.WAVEFORM.ToString() + @"\csv\" + LOG_TYPES.WAVEFORM.ToString() + "_" + util.toHex((int)obj.header.record_number) + "_" + timing_point_timestamp.ToString("yyyy-MM-dd_HH-mm-ss-fff") + ".csv";
                 this.samples_filename = this.samples_filename.PadRight(256, (char)0);
-                int num = num_samples_per_channel / 4 * obj.header.num_sample_blocks_per_channel;
-                this.num_samples = num;
+                this.num_samples = num_samples_per_channel / 4 * obj.header.num_sample_blocks_per_channel;
                 trigger_cause = new BitFlagMap(2);
                 if (obj.header.manual_trigger > 0)
                     trigger_cause[0] = true;
@@ -862,9 +861,8 @@ namespace RALDARA.LogRetrieval
                 rms_gain_factors = new short[11];
                 this.samples_filename = @".\logs\" + LOG_TYPES.TRANSIENT.ToString() + @"\csv\" + LOG_TYPES.TRANSIENT.ToString() + "_" + util.toHex((int)obj.fs.record_number) + "_" + obj.fs.timestamp.ToString("yyyy-MM-dd_HH-mm-ss-fff") + ".csv";
                 this.samples_filename = this.samples_filename.PadRight(256, (char)0);
-                int num = 1024;
-                int num2 = num / 4 * 6;
-                this.num_samples = num2;
+                int num_samples_per_channel = 1024;
+                this.num_samples = num_samples_per_channel / 4 * 6;
                 trigger_cause = new BitFlagMap(2);
             }
             public enum WAVEFORM_TRIGGER_CAUSE

@@ -150,10 +150,10 @@ namespace RALDARA.LogRetrieval.Utilities
                             return tmp;// it is not necessary to have an explicit break; here after a return
                     }
                     // none were found, so we are going to create one, add it to our return status vector, and then return it
-                    LogStatus nks = new LogStatus();
-                    nks.type = logtype;
-                    this._statuses.Add(nks);
-                    return nks;
+                    LogStatus new_status = new LogStatus();
+                    new_status.type = logtype;
+                    this._statuses.Add(new_status);
+                    return new_status;
                 }
                 set
                 {

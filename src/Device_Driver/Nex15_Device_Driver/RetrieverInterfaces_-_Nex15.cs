@@ -480,7 +480,7 @@ namespace RALDARA.LogRetrieval
 			records = new RecordList();
 
 			// This function is a container for this call
-			LogInterface li = (LogInterface)this;
+			LogInterface li = this;
 
 			uint c = 0;
 			uint ext_index = (uint)old_ext_index;
@@ -488,12 +488,12 @@ namespace RALDARA.LogRetrieval
 
 			while(c < total)
 			{
-				base_RecordObj nur;
-				int ret = li.retrieve_record_e(out nur, (int)ext_index);
+				base_RecordObj rec;
+				int ret = li.retrieve_record_e(out rec, (int)ext_index);
 
 				if(ret > 0)
 				{
-					records.Add(nur);
+					records.Add(rec);
 				}
 				
 				c++;
@@ -657,7 +657,7 @@ namespace RALDARA.LogRetrieval
 			records = new RecordList();
 
 			// This function is a container for this call
-			LogInterface li = (LogInterface)this;
+			LogInterface li = this;
 
 			uint c = 0;
 			uint ext_index = (uint)old_ext_index;
@@ -665,12 +665,12 @@ namespace RALDARA.LogRetrieval
 
 			while(c < total) // total == 0 means we'll quit early
 			{
-				base_RecordObj nur;
-				int ret = li.retrieve_record_e(out nur, (int)ext_index);
+				base_RecordObj rec;
+				int ret = li.retrieve_record_e(out rec, (int)ext_index);
 
 				if(ret > 0)
 				{
-					records.Add(nur);
+					records.Add(rec);
 				}
 				
 				c++;

@@ -62,10 +62,10 @@ namespace RALDARA.LogRetrieval
                     LogRetrievalManager.current_log];
                 if (l is li_Nex15_File)
                 {
-                    li_Nex15_File l2 = (li_Nex15_File)l;
-                    if (l2 == null)
+                    li_Nex15_File file_log = (li_Nex15_File)l;
+                    if (file_log == null)
                         return 0;
-                    return l2.num_files_retrieved;
+                    return file_log.num_files_retrieved;
                 }
                 else
                     return 1;
@@ -83,9 +83,7 @@ namespace RALDARA.LogRetrieval
                 float sum = 0;
                 for (int i = 0; i < speed_per_file.Count; i++)
                 {
-                    object obj = speed_per_file[i];
-                    float t = (float)obj;
-                    sum += t;
+                    sum += (float)speed_per_file[i];
                 }
                 return sum / speed_per_file.Count;
             }
@@ -104,18 +102,17 @@ namespace RALDARA.LogRetrieval
                     LogRetrievalManager.current_log];
                 if (l is li_Nex15_File)
                 {
-                    li_Nex15_File l2 = (li_Nex15_File)l;
-                    if (l2 != null && l2.mapping != null)
+                    li_Nex15_File file_log = (li_Nex15_File)l;
+                    if (file_log != null && file_log.mapping != null)
                     {
-                        int rec_per_file = (int)l2.mapping.records_per_file;
+                        int rec_per_file = (int)file_log.mapping.records_per_file;
                         if (rec_per_file <= 0)
                             rec_per_file = 1; // avoid div by 0 error...
                         float tmp_ret_val =
                             (float)LogRetrievalManager.current_total_records /
                             rec_per_file;
                         tmp_ret_val += 0.5f;
-                        int ret_val2 = (int)tmp_ret_val;
-                        ret_val += ret_val2;
+                        ret_val += (int)tmp_ret_val;
                     }
                         return ret_val;
                 }
