@@ -18,12 +18,12 @@ namespace RALDARA.LogRetrieval.Logs
             TempObj item = new TempObj(this.file);
             item.format = TempObj.TEMPOBJ_FORMAT.SERIALIZED;
             item.obj_size = value.GetSize();
-            int num = item.Store(value);
-            if (num > 0)
+            int result = item.Store(value);
+            if (result > 0)
             {
-                num = base.List.Add(item);
+                result = base.List.Add(item);
             }
-            return num;
+            return result;
         }
 
         public void Remove(base_RecordObj value)
@@ -43,8 +43,7 @@ namespace RALDARA.LogRetrieval.Logs
             TempObj item = new TempObj(this.file);
             item.format = TempObj.TEMPOBJ_FORMAT.SERIALIZED;
             item.obj_size = value.GetSize();
-            int num = item.Store(value);
-            if (num > 0)
+            if (item.Store(value) > 0)
             {
                 base.List.Insert(index, item);
             }
@@ -64,8 +63,8 @@ namespace RALDARA.LogRetrieval.Logs
         {
             get
             {
-                TempObj obj2 = (TempObj)base.List[index];
-                return (base_RecordObj)obj2.Recover();
+                TempObj item = (TempObj)base.List[index];
+                return (base_RecordObj)item.Recover();
             }
             set
             {

@@ -21,25 +21,25 @@ namespace RALDARA.LogRetrieval.Logs
 
         public object Recover()
         {
-            object obj2 = null;
+            object obj = null;
             switch (this.format)
             {
                 case TEMPOBJ_FORMAT.SERIALIZED:
                 {
                     IFormatter formatter = new BinaryFormatter();
                     this._file.stream.Seek(this._offset, SeekOrigin.Begin);
-                    obj2 = formatter.Deserialize(this._file.stream);
+                    obj = formatter.Deserialize(this._file.stream);
                     break;
                 }
                 case TEMPOBJ_FORMAT.BINARY_FUNC:
                     if (this.FromArr != null)
                     {
                         byte[] arr = this._file.read(this._offset, this.obj_size);
-                        obj2 = this.FromArr(arr, false);
+                        obj = this.FromArr(arr, false);
                     }
                     break;
             }
-            return obj2;
+            return obj;
         }
 
         public int Store(object obj)
