@@ -578,7 +578,7 @@ namespace RALDARA.LogRetrieval
 				long interv_100nano_secs = util.ToUInt16(arr, offset, true);
 				record_size = util.ToUInt16(arr, offset + 4, true);
 				interval = new TimeSpan(interv_100nano_secs * 10000000);
-				long entry = (long)record_size;
+				long entry = record_size;
 				if (entry <= 4 && entry >= 0)
 				switch ((int)entry)
 				{
@@ -615,8 +615,7 @@ namespace RALDARA.LogRetrieval
 			{
 				set
 				{
-					LOG_TYPES check = value;
-					switch (check)
+					switch (value)
 					{
 						case LOG_TYPES.EVENT_TRIGGERED:
 							{
@@ -635,8 +634,7 @@ namespace RALDARA.LogRetrieval
 
 				public static int query_items(LOG_TYPES type)
 				{
-					LOG_TYPES check = type;
-					switch (check)
+					switch (type)
 					{
 						case LOG_TYPES.EVENT_TRIGGERED:
 							{
@@ -648,8 +646,7 @@ namespace RALDARA.LogRetrieval
 
 				public static int query_intsize(LOG_TYPES type)
 				{
-					LOG_TYPES check = type;
-					switch (check)
+					switch (type)
 					{
 						case LOG_TYPES.EVENT_TRIGGERED:
 							{
@@ -661,8 +658,7 @@ namespace RALDARA.LogRetrieval
 
 				public static int query_desc(LOG_TYPES type)
 				{
-					LOG_TYPES check = type;
-					switch (check)
+					switch (type)
 					{
 						case LOG_TYPES.EVENT_TRIGGERED:
 							{
@@ -714,8 +710,7 @@ namespace RALDARA.LogRetrieval
 
 				public static int query_items(LOG_TYPES type)
 				{
-					LOG_TYPES check = type;
-					switch (check)
+					switch (type)
 					{
 						case LOG_TYPES.LIMIT_LOG:
 							{
@@ -727,8 +722,7 @@ namespace RALDARA.LogRetrieval
 
 				public static int query_desc(LOG_TYPES type)
 				{
-					LOG_TYPES check = type;
-					switch (check)
+					switch (type)
 					{
 						case LOG_TYPES.LIMIT_LOG:
 							{
@@ -743,8 +737,7 @@ namespace RALDARA.LogRetrieval
 			{
 				set
 				{
-					LOG_TYPES check = value;
-					switch (check)
+					switch (value)
 					{
 						case LOG_TYPES.LIMIT_LOG:
 							{
@@ -805,7 +798,7 @@ namespace RALDARA.LogRetrieval
 
 			public void init(byte[] arr)
 			{
-				meter_designation = util.ToString(arr, 1840, 16);
+				meter_designation = util.ToString(arr, PS_OFFSET.METER_LABELS, 16);
 				meter_designation = meter_designation.Trim();
 			}
 
@@ -859,7 +852,7 @@ namespace RALDARA.LogRetrieval
 
 			public void init(byte[] arr)
 			{
-				sample_rate = util.ToUInt16(arr, 27384, true);
+				sample_rate = util.ToUInt16(arr, PS_OFFSET.CAPTURE_RULES, true);
 				sample_rate = (int)Math.Pow(2, sample_rate + 4);
 				transient_channels_enable._set(arr, 27398);
 				transient_enabled = ((arr[27399] & 1) == 1);
@@ -873,7 +866,7 @@ namespace RALDARA.LogRetrieval
 						transient_mode = TRANSIENT_MODE.PHASE_TO_PHASE;
 						break;
 				}
-				num_channels = util.ToUInt16(arr, 27400, true);
+				num_channels = util.ToUInt16(arr, PS_OFFSET.TRANSFER_SETTINGS, true);
 				for (int i = 0; i < channels.Length; ++i)
 				{
 					int channel = util.ToUInt16(arr, 27402 + (i * 2), true);
@@ -902,9 +895,9 @@ namespace RALDARA.LogRetrieval
 
 			public void init(byte[] arr)
 			{
-				sync = arr[13380];
-				fvf = arr[13381];
-				nominal_voltage = util.ToUInt32(arr, 13392, true);
+				sync = arr[PS_OFFSET.SYNC];
+				fvf = arr[PS_OFFSET.FVF];
+				nominal_voltage = util.ToUInt32(arr, PS_OFFSET.NOMINAL_VOLTAGE, true);
 			}
 
 			public ps_EN50160(byte[] arr)
@@ -930,10 +923,10 @@ namespace RALDARA.LogRetrieval
 
 			public void init(byte[] arr)
 			{
-				pst_time = arr[2598];
-				plt_time = arr[2599];
-				full_scale_volts = util.ToUInt16(arr, 2600, true);
-				operational_frequency = arr[2602];
+				pst_time = arr[PS_OFFSET.PST_TIME];
+				plt_time = arr[PS_OFFSET.PLT_TIME];
+				full_scale_volts = util.ToUInt16(arr, PS_OFFSET.FULL_SCALE_VOLTS, true);
+				operational_frequency = arr[PS_OFFSET.OPERATIONAL_FREQUENCY];
 			}
 
 			public ps_Flicker(byte[] arr)

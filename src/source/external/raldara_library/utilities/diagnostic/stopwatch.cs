@@ -130,7 +130,7 @@ namespace RALDARA.Utilities.Diagnostic
             get
             {
                 double ms = _time.Elapsed();
-                long ticks = (long)(ms * 10000); // 100ns increments
+                long ticks = (long)(ms * TICKS_PER_MS); // 100ns increments
                 TimeSpan elapsed = new TimeSpan(ticks);
                 DateTime ret_val = _start;
                 ret_val += elapsed;
@@ -156,7 +156,7 @@ namespace RALDARA.Utilities.Diagnostic
             }
 
             HiResTime._ticks_per_increment = _start.Ticks - t.Ticks;
-            HiResTime._ms_per_increment = HiResTime._ticks_per_increment / 10000.0;
+            HiResTime._ms_per_increment = HiResTime._ticks_per_increment / (double)TICKS_PER_MS;
         }
 
         public static void init()

@@ -84,8 +84,8 @@ namespace RALDARA.LogRetrieval
             {
                 di_Modbus mfo = new di_Modbus();
                 mfo.location = location;
-                mfo.username = username == "" ? "anonymous" : username;
-                mfo.password = password == "" ? "anonymous" : password;
+                mfo.username = username == "" ? di_Modbus.MODBUS_DEFAULT_USER : username;
+                mfo.password = password == "" ? di_Modbus.MODBUS_DEFAULT_PASS : password;
                 dir = mfo;
                 int res = dir.open();
 
@@ -100,8 +100,8 @@ namespace RALDARA.LogRetrieval
             {
                 di_Modbus mfo = new di_Modbus();
                 mfo.location = location;
-                mfo.username = username == "" ? "anonymous" : username;
-                mfo.password = password == "" ? "anonymous" : password;
+                mfo.username = username == "" ? di_Modbus.MODBUS_DEFAULT_USER : username;
+                mfo.password = password == "" ? di_Modbus.MODBUS_DEFAULT_PASS : password;
                 dir = mfo;
                 int res = dir.open();
 
