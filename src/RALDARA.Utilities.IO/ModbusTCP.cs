@@ -575,7 +575,6 @@ namespace RALDARA.Utilities.IO
 					{
 						txdata[10]|=(byte)(0x80);
 					}
-					int T=TotalLength;
 
 					// Set the subcommand
 					dword=util.toArr(SubCmdCode,true);
@@ -585,7 +584,7 @@ namespace RALDARA.Utilities.IO
 					txdata[21]=dword[3];
 
 					// Total length 
-					dword=util.toArr(T,true);
+					dword=util.toArr(TotalLength,true);
 					txdata[26]=dword[0];
 					txdata[27]=dword[1];
 					txdata[28]=dword[2];

@@ -715,7 +715,7 @@ namespace RALDARA.Utilities.IO {
         private COMMERRORS LDAReceiveMessage(out byte[] Data, int CommandCode, int SubCmdCode) {
 
             byte[] rxdata = null;
-            byte[] rxdata2 = null;
+            byte[] crlf = null;
             byte[] data_out = null;
             int rxcount = 0;
             bool messageStart = false;
@@ -800,13 +800,13 @@ namespace RALDARA.Utilities.IO {
 
                                         //get the CR LF
                                         count = 2;
-                                        rxcount = comm_interface.Read(out rxdata2, count, 30);
+                                        rxcount = comm_interface.Read(out crlf, count, 30);
                                         if (rxcount > 0) {
-                                            if (rxdata2[0] != 0x0D)
-                                                MsgLog.report("CR Expected.  Got " + util.toHex(rxdata2[0]));
+                                            if (crlf[0] != 0x0D)
+                                                MsgLog.report("CR Expected.  Got " + util.toHex(crlf[0]));
                                             if (rxcount > 1) {
-                                                if (rxdata2[1] != 0x0A)
-                                                    MsgLog.report("LF Expected.  Got " + util.toHex(rxdata2[1]));
+                                                if (crlf[1] != 0x0A)
+                                                    MsgLog.report("LF Expected.  Got " + util.toHex(crlf[1]));
                                             } else {
                                                 MsgLog.report("LF Expected. ");
                                             }

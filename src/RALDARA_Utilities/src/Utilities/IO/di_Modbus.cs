@@ -88,7 +88,7 @@ namespace RALDARA.Utilities.IO
 						if (tokens.Length > 1)
 							this._deviceAddress = int.Parse(tokens[1]);
 						else
-							this._deviceAddress = (int) MODBUS_DEFAULT_DEV_ADDRESS;
+							this._deviceAddress = MODBUS_DEFAULT_DEV_ADDRESS;
 						if (tokens.Length > 2)
 						{
 							tokens[2] = tokens[2].ToUpper();
