@@ -30,7 +30,8 @@ namespace RALDARA.LogRetrieval.Logs
         {
             for (int i = 0; i < base.List.Count; i++)
             {
-                if (this[i].record_num == value.record_num && this[i].timestamp == value.timestamp)
+                base_RecordObj rec = this[i];
+                if (rec.record_num == value.record_num && rec.timestamp == value.timestamp)
                 {
                     base.List.RemoveAt(i);
                     return;
