@@ -43,6 +43,9 @@ namespace LogRetrieval.Tests
                 string pq = File.ReadAllText(Meter.files(run.dir, "PQ_LOG", "csv")[0]);
                 Assert.Contains(" , 1, 2026/01/02 03:04:06.240000, ", pq);
                 Assert.Contains("121.25", pq);
+                /* each value of a PQ row stands under its own heading */
+                string[] rows = pq.Split(new string[] { "\r\n" }, StringSplitOptions.None);
+                Assert.Equal("120.50", rows[1].Split(',')[Array.IndexOf(rows[0].Split(','), " RMS[0]")].Trim());
                 string interval = File.ReadAllText(Meter.files(run.dir, "INTERVAL_1", "csv")[0]);
                 Assert.Contains("2026/01/02 03:15:00.000, 44, 55, 66", interval);
                 string events = File.ReadAllText(Meter.files(run.dir, "SYSTEM_EVENT", "csv")[0]);

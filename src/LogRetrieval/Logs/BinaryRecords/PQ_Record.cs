@@ -166,6 +166,13 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 				_out.write("Manual Trigger, ");
 				_out.write("Error Status, ");//Does not include record_version
 				_out.write("DSP TTC, ");
+				_out.write("high speed digital input mask, ");
+				if (!fs.IsRecordVersionLessThanThree())
+				{
+					_out.write("Usr Voltage Flags, ");
+					_out.write("Usr Current Flags, ");
+					_out.write("Multicycle Timestamp, ");
+				}
 				for (int i = 0; i < 18; i++) _out.write("RMS[" + i + "], ");
 				for (int i = 0; i < 18; i++) _out.write("Mean[" + i + "], ");
 				_out.write("Period Count, ");
@@ -199,12 +206,6 @@ namespace RALDARA.LogRetrieval.Logs.RecordObjs
 				_out.write("Voltage RMS Surge Transitions, ");
 				_out.write("Current RMS Sag Transitions, ");
 				_out.write("Current RMS Surge Transitions, ");
-				_out.write("high speed digital input mask, ");
-				if (!fs.IsRecordVersionLessThanThree())
-				{
-					_out.write("Usr Voltage Flags, ");
-					_out.write("Usr Current Flags, ");
-				}
 
 
 				_out.write("\r\n");
