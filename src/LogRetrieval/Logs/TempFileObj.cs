@@ -13,7 +13,7 @@ namespace RALDARA.LogRetrieval.Logs
 
     byte[]	buffer;
     long	buffer_start;
-    long	buffer_len;
+    internal long	buffer_len;
 
     public byte[] read(long offset, int size)
     {

@@ -66,6 +66,7 @@ namespace RALDARA.LogRetrieval.Logs
                     {
                         byte[] buffer = this.ToArr();
                         this._file.stream.Write(buffer, 0, this.obj_size);
+                        this._file.buffer_len = 0; // the read buffer may hold the bytes just overwritten
                     }
                     break;
             }
