@@ -230,6 +230,8 @@ namespace RALDARA.Utilities.App
             int ret_val = obj.Execute();
             if (ret_val == 1)
             {
+                if (obj.AllowStdIORedirect && !obj.RequestElevatedPriviledges)
+                    obj.Output.ReadToEndAsync(); // nothing reads the output while waiting; drain it so a full pipe cannot stall the child
                 sw.Start();
                 while (sw.Elapsed() < (double)wait_time && obj.IsRunning)
                 {
@@ -263,6 +265,7 @@ namespace RALDARA.Utilities.App
 
             if (ret_val == 1)
             {
+                obj.Output.ReadToEndAsync(); // nothing reads the output while waiting; drain it so a full pipe cannot stall the child
                 sw.Start();
                 while (sw.Elapsed() < (double)wait_time && obj.IsRunning)
                 {
