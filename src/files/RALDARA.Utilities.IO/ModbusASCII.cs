@@ -202,6 +202,7 @@ namespace RALDARA.Utilities.IO {
         //Local functions------------------------------------------------------------------
 
         private COMMERRORS SendMessage(byte[] outdata) {
+            if (comm_interface == null) return COMMERRORS.PORTCLOSED; // built without a comm interface
             int retval = comm_interface.Write(outdata);
             ERROR_CODES write_status = (ERROR_CODES)retval;
             if (write_status != ERROR_CODES.SUCCESS) {
