@@ -234,7 +234,7 @@ namespace RALDARA.Utilities.IO.Wrapper
                         {
                             resultStr = "Sequence Error reported by device";
                             MsgLog.report(resultStr); 
-                            return result;
+                            goto reset_normal_mode;
                         }
                     } while ((seqAndStatus.ec == Modbus.COMMERRORS.OK) && (seqAndStatus.status != 1)); // Exit the loop if we receive an error code or if the status reads complete.
 
@@ -242,14 +242,14 @@ namespace RALDARA.Utilities.IO.Wrapper
                     {
                         resultStr = "Unable to obtain the sequence and status";
                         MsgLog.report(resultStr); 
-                        return result;
+                        goto reset_normal_mode;
                     }
                     sequenceNumber++;
                     if (sequenceNumber != seqAndStatus.sequence) 
                     {
                         resultStr = "Sequence Number did not increment";
                         MsgLog.report(resultStr); 
-                        return result;
+                        goto reset_normal_mode;
                     }
                     #endregion
 
@@ -261,7 +261,7 @@ namespace RALDARA.Utilities.IO.Wrapper
                         {
                             resultStr = "Unable to lock port for use";
                             MsgLog.report(resultStr); 
-                            return result;
+                            goto reset_normal_mode;
                         }
                         resultStr = "Port is locked and ready for flash update";
                         MsgLog.report(resultStr); 
@@ -270,7 +270,7 @@ namespace RALDARA.Utilities.IO.Wrapper
                     {
                         resultStr = "Unable to determine if port is locked";
                         MsgLog.report(resultStr);
-                        return result;
+                        goto reset_normal_mode;
                     }
                     #endregion
 
@@ -288,7 +288,7 @@ namespace RALDARA.Utilities.IO.Wrapper
                             {
                                 resultStr = "Sequence Number did not increment";
                                 MsgLog.report(resultStr); 
-                                return result;
+                                goto reset_normal_mode;
                             }
 
                             resultStr = "Sending Programmable Settings to the Device";
@@ -301,11 +301,11 @@ namespace RALDARA.Utilities.IO.Wrapper
                                 result = sendHexLine(progSettings, i, ref sequenceNumber, out resultStr);
                                 monitor.UpdateProgress(resultStr, i * 100 / 1024.0); // Allow the GUI to show us how far along the send process we are.
 
-                                if (result == -1) return result;
+                                if (result == -1) goto reset_normal_mode;
                                 if (AbortAction) // User requested an abort
                                 {
                                     result = -5;
-                                    return result;
+                                    goto reset_normal_mode;
                                 }
                             }
 
@@ -322,7 +322,7 @@ namespace RALDARA.Utilities.IO.Wrapper
                             {
                                 resultStr = "Unable to request device to compute checksum";
                                 MsgLog.report(resultStr); 
-                                return result;
+                                goto reset_normal_mode;
                             }
                             do
                             {
@@ -336,7 +336,7 @@ namespace RALDARA.Utilities.IO.Wrapper
                                 {
                                     resultStr = "Sequence Error reported by device";
                                     MsgLog.report(resultStr); 
-                                    return result;
+                                    goto reset_normal_mode;
                                 }
 
                             } while ((seqAndStatus.ec == Modbus.COMMERRORS.OK) && (seqAndStatus.status != 1)); // Exit the loop if we receive an error code or if the status reads complete.
@@ -345,7 +345,7 @@ namespace RALDARA.Utilities.IO.Wrapper
                             {
                                 resultStr = "Unable to read the sequence and status";
                                 MsgLog.report(resultStr); 
-                                return result;
+                                goto reset_normal_mode;
                             }
                             sequenceNumber++;
                             sequenceNumber %= 256;
@@ -353,7 +353,7 @@ namespace RALDARA.Utilities.IO.Wrapper
                             {
                                 resultStr = "Sequence Number did not increment";
                                 MsgLog.report(resultStr);
-                                return result;
+                                goto reset_normal_mode;
                             }
                
                             resultStr = "Read the Checksum from the device";
@@ -422,6 +422,7 @@ namespace RALDARA.Utilities.IO.Wrapper
             }
 
             #region Put the device back in normal mode
+            reset_normal_mode: // a failure or an abort once the port is locked for flashing also ends here
             resultStr = "Sending command to reset device to normal mode";
             MsgLog.report(resultStr); 
             ResetNexusNormalMode();		// Instruct device to begin normal operation.
