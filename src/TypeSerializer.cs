@@ -948,6 +948,7 @@ protected FieldInfo[] _get_TypeFields(Object obj)
 {
     Type m_type = obj.GetType();
     FieldInfo[] fields = m_type.GetFields(BindingFlags.Instance | BindingFlags.Public);
+    fields = Array.FindAll(fields, _get_SerializeAttribute_Serialize);
     fields = _sort_Fields_BySerializeAttribute(fields);
     return fields;
 }
@@ -1317,6 +1318,12 @@ protected int _get_SerializeAttribute_Order(FieldInfo field)
     if (sa_arr.Length > 0 && sa_arr[0].order != -1)
         order = sa_arr[0].order;
     return order;
+}
+protected bool _get_SerializeAttribute_Serialize(FieldInfo field)
+{
+    SerializeAttribute[] sa_arr = (SerializeAttribute[])
+                    field.GetCustomAttributes(typeof(SerializeAttribute), false);
+    return sa_arr.Length > 0 && sa_arr[0].serialize;
 }
 protected FieldInfo _get_SerializeAttribute_Size(FieldInfo field, out int s_size)
 {
